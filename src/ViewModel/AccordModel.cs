@@ -6,6 +6,7 @@ using System.ComponentModel;
 using TalmeTra.Model;
 using TalmeTra.Service;
 using TalmeTra.Utility;
+using DataBase = TalmeTra.Utility.DataBase;
 
 namespace TalmeTra.ViewModel
 {

@@ -10,6 +10,7 @@ using Microsoft.Phone.BackgroundTransfer;
 using TalmeTra.Model;
 using TalmeTra.Service;
 using TalmeTra.Utility;
+using DataBase = TalmeTra.Utility.DataBase;
 using TalmeTra.Utility.Cryptography;
 using System.Collections.ObjectModel;
 using Coding4Fun.Phone.Controls;

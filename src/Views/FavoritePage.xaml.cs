@@ -164,5 +164,25 @@ namespace TalmeTra.Views
             // element.
             ContextMenuService.SetContextMenu(element, ctx);            
         }
+
+        /// <summary>
+        /// Enables the app-bar buttons that fit the list's state: Edit outside selection mode,
+        /// Delete with a selection, Cancel in selection mode; DeleteAll always (its handler
+        /// checks for an empty list). The bar's buttons are, in order: Edit, DeleteAll, Delete,
+        /// Cancel.
+        /// </summary>
+        private void DisableApplicationBarByCurrentState()
+        {
+            if (ApplicationBar == null || ItemList == null)
+            {
+                return;
+            }
+            bool selecting = ItemList.IsSelectionEnabled;
+            bool[] enabled = { !selecting, true, selecting && ItemList.SelectedItems.Count > 0, selecting };
+            for (int i = 0; i < enabled.Length && i < ApplicationBar.Buttons.Count; i++)
+            {
+                ((Microsoft.Phone.Shell.IApplicationBarMenuItem)ApplicationBar.Buttons[i]).IsEnabled = enabled[i];
+            }
+        }
     }
 }

@@ -200,5 +200,29 @@ namespace TalmeTra.Views
                 VideoViewModel.Instance().DeleteHistoryVideo(temp);
             }
         }
+
+        /// <summary>
+        /// Enables the app-bar buttons that fit the list's state: Edit and Refresh outside
+        /// selection mode, Delete with a selection, Cancel in selection mode; DeleteAll always (its
+        /// handler checks for an empty list). The bar's buttons are, in order: Edit, DeleteAll,
+        /// Delete, Cancel; its first menu item is Refresh.
+        /// </summary>
+        private void DisableApplicationBarByCurrentState()
+        {
+            if (ApplicationBar == null || ItemList == null)
+            {
+                return;
+            }
+            bool selecting = ItemList.IsSelectionEnabled;
+            bool[] enabled = { !selecting, true, selecting && ItemList.SelectedItems.Count > 0, selecting };
+            for (int i = 0; i < enabled.Length && i < ApplicationBar.Buttons.Count; i++)
+            {
+                ((IApplicationBarMenuItem)ApplicationBar.Buttons[i]).IsEnabled = enabled[i];
+            }
+            if (ApplicationBar.MenuItems.Count > 0)
+            {
+                ((IApplicationBarMenuItem)ApplicationBar.MenuItems[0]).IsEnabled = !selecting;
+            }
+        }
     }
 }

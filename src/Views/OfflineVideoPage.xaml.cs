@@ -317,5 +317,25 @@ namespace TalmeTra.Views
             ContextMenuService.SetContextMenu(gridIemInfo, selectContextMenu);
         }
 
+        /// <summary>
+        /// Enables the app-bar buttons that fit the shown list's state (downloading on pivot item
+        /// 0, downloaded on 1): Edit outside selection mode, Delete with a selection, Cancel in
+        /// selection mode; DeleteAll always (its handler checks for an empty list). The bar's
+        /// buttons are, in order: Edit, DeleteAll, Delete, Cancel.
+        /// </summary>
+        private void DisableApplicationBarByCurrentState()
+        {
+            MultiselectList itemList = this.OfflineVideoPivot.SelectedIndex == 0 ? this.DownloadingItemList : this.DownloadedItemList;
+            if (ApplicationBar == null || itemList == null)
+            {
+                return;
+            }
+            bool selecting = itemList.IsSelectionEnabled;
+            bool[] enabled = { !selecting, true, selecting && itemList.SelectedItems.Count > 0, selecting };
+            for (int i = 0; i < enabled.Length && i < ApplicationBar.Buttons.Count; i++)
+            {
+                ((Microsoft.Phone.Shell.IApplicationBarMenuItem)ApplicationBar.Buttons[i]).IsEnabled = enabled[i];
+            }
+        }
     }
 }
