@@ -240,6 +240,7 @@ namespace PhoneHost
 
         static ItemsControl ItemsOf(FrameworkElement e)
         {
+            if (e is UserControl) e = Descendants(e).OfType<ItemsControl>().FirstOrDefault() ?? e; // a control wrapping one list
             LongListSelector lls = e as LongListSelector;
             if (lls == null) return e as ItemsControl;
             ItemsControl groups = Children(lls).OfType<ItemsControl>().FirstOrDefault(c => c != lls.Presenter);
@@ -372,6 +373,7 @@ namespace PhoneHost
         {
             FrameworkElement e = Find<FrameworkElement>(name);
             if (e is LongListSelector) e = ((LongListSelector)e).Presenter;
+            if (e is UserControl) e = ItemsOf(e) ?? e;
             if (e is ItemsControl) Do(((ItemsControl)e).RaiseScrolledToEnd);
             else if (e is ScrollViewer) Do(((ScrollViewer)e).RaiseScrolledToEnd);
             else throw new ArgumentException(name + " is a " + e.GetType().Name + ", not a list");
