@@ -10,13 +10,19 @@ namespace TalmeTra.Tests
 {
     /// <summary>Jobs 6-9: a channel's three lists, its filters, the news channel and the original shows.</summary>
     [Collection("app")]
-    public class ChannelsTests
+    public class ChannelsTests : IDisposable
     {
         private readonly Phone phone;
 
         public ChannelsTests(AppFixture app)
         {
             phone = app.Phone;
+        }
+
+        // No filtered or unknown channel is left current for the other tests.
+        public void Dispose()
+        {
+            phone.Do(() => VideoViewModel.Instance().CurrentChannel = null);
         }
 
         // The channel tab of MainPage, with no channel left current by another test.
