@@ -62,8 +62,12 @@ namespace VideoServer
 
         public void Stop()
         {
-            App.StopAsync().GetAwaiter().GetResult();
-            ((IDisposable)App).Dispose();
+            // Off the caller's thread: a phone host's UI thread has a SynchronizationContext nobody pumps while it waits here.
+            Task.Run(async () =>
+            {
+                await App.StopAsync(new CancellationTokenSource(TimeSpan.FromSeconds(1)).Token);
+                await App.DisposeAsync();
+            }).GetAwaiter().GetResult();
         }
 
         public static void Main(string[] args)
