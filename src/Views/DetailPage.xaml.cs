@@ -137,6 +137,7 @@ namespace TalmeTra.Views
 
         private void InitData()
         {
+            ((ApplicationBarIconButton)ApplicationBar.Buttons[1]).IsEnabled = VideoViewModel.Instance().CurrentItemNotSavedToFavorite();
             CommonUtility.ShowSystemTrayProgressIndicater(true);
             VideoViewModel.Instance().GetDetailInfo(VideoViewModel.Instance().CurrentEpisode.subjectId, VideoViewModel.Instance().CurrentEpisode.ChannelId, delegate(string result) {
 
@@ -272,7 +273,7 @@ namespace TalmeTra.Views
             PhoneLogger.LogInfo("DetailPage.ApplicationBarSaveButton_Click");
             VideoViewModel.Instance().SaveCurrentItemToFavorite();
             // Buttons[1] is the favourites button. It is disabled after saving so the title cannot
-            // be added twice, and nothing on this page enables it again.
+            // be added twice; InitData enables it again for a title not yet saved.
             ApplicationBarIconButton saveButton = (ApplicationBarIconButton)ApplicationBar.Buttons[1];
             saveButton.IsEnabled = false;
             ToastPrompt tp = new ToastPrompt
