@@ -141,6 +141,9 @@ namespace System.Windows
             {
                 Hold(this, e);
             }
+            // a menu the Hold handlers just attached opens on this same hold
+            Microsoft.Phone.Controls.ContextMenu menu = Microsoft.Phone.Controls.ContextMenuService.GetContextMenu(this);
+            if (menu != null && !menu.IsOpen) menu.IsOpen = true;
         }
     }
 }
