@@ -1,11 +1,14 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using PhoneHost;
+using TalmeTra.Utility;
 using TalmeTra.ViewModel;
 using TalmeTra.Views;
+using TalmeTra.Views.CustomControl;
 using Xunit;
 
 namespace TalmeTra.Tests
@@ -78,6 +81,33 @@ namespace TalmeTra.Tests
             phone.Select("DetailPagePivot", 2);
             Assert.True(Shows("NotDataGrid"));
             Assert.Contains("暂无点评", phone.ScreenText());
+        }
+
+        [Fact]
+        public void ALongReviewExpandsOnATapAndFoldsOnTheNext()
+        {
+            Open("1701");
+            phone.Select("DetailPagePivot", 2);
+            ScrollableTextBlock review = Descendant<ScrollableTextBlock>(phone.Container("WanderfulReviewListBox", 0));
+            phone.Tap("WanderfulReviewListBox", 0);
+            phone.Wait(1);
+            Assert.Equal("IsExpand", review.Tag);
+            Assert.True(review.MaxHeight > Constant.TEXT_NORMAL_MAXHEIGHT);
+            phone.Tap("WanderfulReviewListBox", 0);
+            phone.Wait(1);
+            Assert.Equal("IsNotExpand", review.Tag);
+            Assert.Equal(Constant.TEXT_NORMAL_MAXHEIGHT, review.MaxHeight);
+        }
+
+        private static T Descendant<T>(DependencyObject root) where T : class
+        {
+            if (root is T) return root as T;
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
+            {
+                T found = Descendant<T>(VisualTreeHelper.GetChild(root, i));
+                if (found != null) return found;
+            }
+            return null;
         }
 
         [Fact]

@@ -296,6 +296,14 @@ namespace System.Windows.Controls
         public TextAlignment TextAlignment { get; set; }
         public Thickness Padding { get; set; }
         public double LineHeight { get; set; }
+
+        /// <summary>Plain text layout: each character FontSize wide, lines 4/3 FontSize high, wrapped at Width.</summary>
+        internal override Size NaturalSize()
+        {
+            double width = Text.Length * FontSize;
+            int lines = TextWrapping == TextWrapping.Wrap && Width > 0 ? Math.Max(1, (int)Math.Ceiling(width / Width)) : 1;
+            return new Size(double.IsNaN(Width) ? width : Width, lines * FontSize * 4 / 3);
+        }
     }
 
     public enum TextTrimming

@@ -78,12 +78,18 @@ namespace System.Windows
 
         public double ActualWidth
         {
-            get { return double.IsNaN(Width) ? 0 : Width; }
+            get { return double.IsNaN(Width) ? NaturalSize().Width : Width; }
         }
 
         public double ActualHeight
         {
-            get { return double.IsNaN(Height) ? 0 : Height; }
+            get { return double.IsNaN(Height) ? NaturalSize().Height : Height; }
+        }
+
+        /// <summary>The size the element takes without Width/Height set (no layout: text only).</summary>
+        internal virtual Size NaturalSize()
+        {
+            return new Size(0, 0);
         }
 
         public ResourceDictionary Resources
