@@ -190,7 +190,7 @@ namespace TalmeTra.Tests
             AddFavourite("106");
             int count = VideoViewModel.Instance().Favorites.Count;
             phone.Do(() => VideoViewModel.Instance().SaveCurrentItemToFavorite());
-            Assert.Equal(count, VideoViewModel.Instance().Favorites.Count(e => true));
+            Assert.Equal(count, VideoViewModel.Instance().Favorites.Count);
             Open("106");
             Assert.False(Button(1).IsEnabled);
             RemoveFavourites("106");
