@@ -118,6 +118,7 @@ namespace TalmeTra.Tests
         [Fact]
         public void AnUnknownChannelShowsTheNetworkErrorAndNoEmptyNotice()
         {
+            phone.Wait(2);
             int shown = phone.Shown.Count;
             phone.Go("/Views/ChannelPage.xaml?channelId=99");
             Assert.Contains(phone.Shown.Skip(shown), s => s.Contains("无法连接服务器"));
