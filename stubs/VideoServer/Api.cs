@@ -444,7 +444,7 @@ namespace VideoServer
             lock (gate)
             {
                 if (!checkCodes.TryGetValue(uid, out var codes) || !codes.Remove(code)) status = "2";
-                else if (passport.Length > 25 || !Regex.IsMatch(passport, @"^[^@\s]+@[^@\s]+\.[^@\s]+$") || pwd.Length < 6) status = "3";
+                else if (passport.Length > 25 || !Regex.IsMatch(passport, @"^[a-z][a-z0-9_-]{3,15}@[^@\s]+\.[^@\s]+$") || pwd.Length < 6) status = "3";   // the rule the client's message states
                 else if (cat.users.Any(u => Same(u.passport, passport))) status = "4";
                 else
                 {
