@@ -183,7 +183,7 @@ namespace TalmeTra.Views
                 // still made.
                 if ((VideoViewModel.Instance().SearchMovies.Count() + VideoViewModel.Instance().SearchEntertainments.Count()) % VideoViewModel.SearchCount == 0)
                 {
-                    VideoViewModel.Instance().Search((VideoViewModel.Instance().SearchMovies.Count() + VideoViewModel.Instance().SearchEntertainments.Count()) / VideoViewModel.SearchCount + 1, searchTextBox.Text, null);
+                    VideoViewModel.Instance().Search((VideoViewModel.Instance().SearchMovies.Count() + VideoViewModel.Instance().SearchEntertainments.Count()) / VideoViewModel.SearchCount + 1, searchTextBox.Text, result => GettingMore.Visibility = Visibility.Collapsed);
                     GettingMore.Visibility = Visibility.Visible;
                     GettingMoreProgressBar.IsIndeterminate = true;
                 }
