@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -41,6 +40,7 @@ namespace TalmeTra.Tests
         public void LogInFromTheHomeTileStoresTheUserAndShowsTheNickname()
         {
             StartSignedOut();
+            var history = VideoViewModel.Instance().HistoryVideos;
             phone.Tap("@2", 0);
             Assert.IsType<LoginPage>(phone.Page);
             phone.Type("NameTextBox", "xiaomei@mail.test");
@@ -51,6 +51,7 @@ namespace TalmeTra.Tests
 
             phone.Back();
             Assert.Contains("TextBlock \"小梅\"", phone.ScreenText());
+            Assert.NotSame(history, VideoViewModel.Instance().HistoryVideos);   // reloaded for the user
             Users.CurrentUser = null;   // as after a restart: the user comes back from the store
             Assert.Equal("xiaomei@mail.test", Users.CurrentUser.passport);
             Assert.Single(VideoDatabaseService.Instance().DataBase.Table<Model.User>(Constant.TABELNAME_USER));
@@ -105,7 +106,7 @@ namespace TalmeTra.Tests
             Assert.Contains("TextBlock \"个人\"", phone.ScreenText());
         }
 
-        private string Register(StringWriter console, string name, string pwd, string confirm, bool code = true)
+        private string Register(StringWriter console, string name, string pwd, string confirm, bool code = true)   // returns what the page said
         {
             phone.Type("NameTextBox", name);
             phone.Type("CodeTextBox", pwd);
