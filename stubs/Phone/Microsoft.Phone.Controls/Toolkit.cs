@@ -155,6 +155,13 @@ namespace Microsoft.Phone.Controls
 
         public event RoutedEventHandler Opened;
         public event RoutedEventHandler Closed;
+        PhoneApplicationPage page;
+
+        void CloseOnBack(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            Deployment.Current.Dispatcher.BeginInvoke(() => IsOpen = false);
+        }
 
         internal override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
@@ -165,6 +172,16 @@ namespace Microsoft.Phone.Controls
             }
             if ((bool)e.NewValue)
             {
+                // The open menu takes the page's Back key: it closes (Unloaded comes later, as in Silverlight) and the page stays.
+                for (FrameworkElement p = Owner; p != null; p = p.Parent as FrameworkElement)
+                {
+                    if (p is PhoneApplicationPage)
+                    {
+                        page = (PhoneApplicationPage)p;
+                        page.BackKeyPress += CloseOnBack;
+                        break;
+                    }
+                }
                 RaiseLoaded();
                 if (Opened != null)
                 {
@@ -173,6 +190,11 @@ namespace Microsoft.Phone.Controls
             }
             else
             {
+                if (page != null)
+                {
+                    page.BackKeyPress -= CloseOnBack;
+                    page = null;
+                }
                 RaiseUnloaded();
                 if (Closed != null)
                 {

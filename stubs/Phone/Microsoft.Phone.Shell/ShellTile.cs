@@ -1,6 +1,7 @@
-// Stand-in for the phone SDK's Microsoft.Phone.Shell.ShellTile, ShellTileData and StandardTileData: the Start screen's tiles, kept in memory.
+// Stand-in for the phone SDK's Microsoft.Phone.Shell.ShellTile, ShellTileData and StandardTileData: the Start screen's tiles, kept (as the Start screen keeps them) in a file of the phone's storage.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using PhoneStub;
 
@@ -34,6 +35,30 @@ namespace Microsoft.Phone.Shell
             ShellTile own = new ShellTile(new Uri("/", UriKind.Relative), true);
             own.Data.Title = "TalmeTra";
             tiles.Add(own);
+            if (File.Exists(StartScreen))
+            {
+                foreach (string line in File.ReadAllLines(StartScreen))
+                {
+                    string[] f = line.Split('\t');
+                    ShellTile tile = new ShellTile(new Uri(f[0], UriKind.RelativeOrAbsolute), false);
+                    tile.Data.Title = f[1];
+                    tile.Data.BackgroundImage = f[2].Length > 0 ? new Uri(f[2], UriKind.RelativeOrAbsolute) : null;
+                    tiles.Add(tile);
+                }
+            }
+        }
+
+        static readonly string StartScreen = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "StartScreenTiles.txt");
+
+        static void Save()
+        {
+            List<string> lines = new List<string>();
+            foreach (ShellTile tile in tiles)
+            {
+                if (!tile.primary) lines.Add(tile.NavigationUri + "\t" + tile.Data.Title + "\t" + tile.Data.BackgroundImage);
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(StartScreen));
+            File.WriteAllLines(StartScreen, lines);
         }
 
         ShellTile(Uri navigationUri, bool primary)
@@ -81,6 +106,7 @@ namespace Microsoft.Phone.Shell
                 }
                 tile.Merge(initialData);
                 tiles.Add(tile);
+                Save();
             }
             Screen.Show("Tile pinned: " + tile.Describe());
         }
@@ -110,6 +136,7 @@ namespace Microsoft.Phone.Shell
                 {
                     throw new InvalidOperationException("The tile has already been deleted.");
                 }
+                Save();
             }
             Screen.Show("Tile removed: " + NavigationUri);
         }
