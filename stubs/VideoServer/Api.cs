@@ -62,6 +62,7 @@ namespace VideoServer
             foreach (News n in cat.news) news[n.id] = NewsItem(n);
             for (int i = 0; i < cat.comments.Count; i++) cat.comments[i].id = (i + 1).ToString();
             for (int i = 0; i < cat.reviews.Count; i++) Pic("reviewer" + i);
+            foreach (Loading l in cat.loading) l.pic = Pic("loading" + l.id);
             if (cat.home.Concat(cat.topics.SelectMany(x => x.items)).Concat(cat.reviews.Select(r => r.sid)).Any(id => !titles.ContainsKey(id)))
                 throw new InvalidDataException("catalogue.json names a title it does not hold");
         }
@@ -192,6 +193,7 @@ namespace VideoServer
 
             // catalogue (app.video.example)
             On(AppHost, "/client/tv/tvhome.action", r => Json(cat.home.Take(r.Int("n", 7)).Select(id => Ep(titles[id]))));
+            On(AppHost, "/client/tv/loading.action", r => Json(cat.loading.Where(l => l.subjectId == null || titles.ContainsKey(l.subjectId))));   // the client picks the one for now
             On(AppHost, "/client/tv/topics.action", r => Json(cat.topics.Take(r.Int("n", 7)).Select(x => new { x.id, x.name, url = "/tv/topic.action?id=" + x.id })));
             On(AppHost, "/client/tv/topic.action", r =>
             {
@@ -461,7 +463,8 @@ namespace VideoServer
             string pid = r.Uid("pid") ?? "", uid;
             lock (gate)
                 if (!deviceUids.TryGetValue(pid, out uid)) deviceUids[pid] = uid = (deviceUids.Count + 1001).ToString();
-            Update up = cat.update;
+            // A release whose "when" matches the request's arguments (a staged rollout: the uids it goes to) comes before the plain update.
+            Update up = cat.releases.FirstOrDefault(u => u.when.All(w => r[w.Key] == w.Value)) ?? cat.update;
             bool newer = Version.TryParse(r["sver"], out Version have) && Version.TryParse(up.sver, out Version latest) && latest > have;
             var flag = new Dictionary<string, string>
             {
@@ -579,7 +582,7 @@ namespace VideoServer
         {
             public List<Channel> channels; public List<Title> titles; public List<News> news; public List<string> home;
             public List<Topic> topics; public List<string> hot; public List<ReviewRec> reviews; public List<Comment> comments;
-            public List<UserRec> users; public Update update;
+            public List<UserRec> users; public Update update; public List<Update> releases; public List<Loading> loading;
         }
         private sealed class Channel { public string id, name, typeId; public bool original; public List<string> types, areas, years; }
         private sealed class Title
@@ -594,7 +597,8 @@ namespace VideoServer
         private sealed class ReviewRec { public string sid, user, score, title, content, time; }
         private sealed class Comment { public string id, objid, objtype, user, content, time; }
         private sealed class UserRec { public string passport, nickName, pwdMd5; }
-        private sealed class Update { public string sver, tip, url, nativeIp; public bool critical; }
+        private sealed class Update { public string sver, tip, url, nativeIp; public bool critical; public Dictionary<string, string> when = new Dictionary<string, string>(); }
+        private sealed class Loading { public string id, title, pic, subjectId, startTime, endTime; }
         private sealed class Hist { public string vid, t, client; public DateTime time; }
     }
 }
