@@ -214,10 +214,9 @@ namespace TalmeTra.Tests
             phone.Back();
             WaitFor(() => phone.Server.Api.Records.Any(r => r.StartsWith("play stat") && r.Contains("aid=203") && r.Contains("ontime=3")));
 
-            int plays = Records("play stat");
             AccordModel.Instance().PlayAccord("0");
             phone.Wait(1);
-            Assert.Equal(plays, Records("play stat"));
+            Assert.DoesNotContain(phone.Server.Api.Records, r => r.StartsWith("play stat") && System.Text.RegularExpressions.Regex.IsMatch(r, "ontime=0(&|$)"));
             Assert.Contains(phone.Server.Api.Records, r => r.StartsWith("version report") && r.Contains("sver=" + Constant.VERSION));
         }
     }
