@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -42,6 +43,11 @@ namespace TalmeTra.Views
                 if ( this.State.ContainsKey( "selectedIndex" ) )
                 {
                     TopicsPivot.SelectedIndex = (int)this.State[ "selectedIndex" ];
+                }
+                else if ( ViewModel.VideoViewModel.Instance().Topics != null )
+                {
+                    // The header tapped on the home page names the topic to show first.
+                    TopicsPivot.SelectedIndex = Math.Max( 0, ViewModel.VideoViewModel.Instance().Topics.ToList().FindIndex( topic => topic.id == tsId ) );
                 }
 
                 isNewInstance = false;

@@ -353,7 +353,7 @@ namespace PhoneHost
             if (e is Pivot) Do(delegate { ((Pivot)e).SelectedIndex = index; });
             else if (e is Selector) Do(delegate { ((Selector)e).SelectedIndex = index; });
             else if (e is MultiselectList) Check(name, true, index);
-            else if (e is LongListSelector) { FrameworkElement c = Container(name, index); Do(delegate { ((LongListSelector)e).SelectedItem = c.DataContext; }); }
+            else if (e is LongListSelector) { FrameworkElement c = Container(name, index); Do(delegate { if (c.DataContext is IEnumerable && !(c.DataContext is string)) ((LongListSelector)e).OpenGroupView(); else ((LongListSelector)e).SelectedItem = c.DataContext; }); }   // selecting a group header opens the group view
             else if (e is LoopingSelector)
             {
                 ILoopingSelectorDataSource source = ((LoopingSelector)e).DataSource;
@@ -594,7 +594,7 @@ namespace PhoneHost
                 for (int i = 0; i < pivot.Items.Count; i++)
                 {
                     PivotItem item = pivot.ItemContainerGenerator.ContainerFromIndex(i) as PivotItem;
-                    headers.Add("[" + i + "] " + Clip(item != null ? item.Header : pivot.Items[i], 30) + (i == pivot.SelectedIndex ? "*" : ""));
+                    headers.Add("[" + i + "] " + Clip(item == null ? pivot.Items[i] : item.Header is TextBlock ? ((TextBlock)item.Header).Text : item.Header, 30) + (i == pivot.SelectedIndex ? "*" : ""));
                 }
                 Line(w.S, inner, "items: " + string.Join("  ", headers));
                 PivotItem selected = pivot.ItemContainerGenerator.ContainerFromIndex(pivot.SelectedIndex) as PivotItem;

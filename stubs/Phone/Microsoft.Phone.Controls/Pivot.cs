@@ -54,7 +54,9 @@ namespace Microsoft.Phone.Controls
             PivotItem pivotItem = container as PivotItem;
             if (pivotItem != null && pivotItem != item && pivotItem.Header == null)
             {
-                pivotItem.Header = item;
+                FrameworkElement header = HeaderTemplate != null ? HeaderTemplate.Build(item, true) : null;
+                if (header != null) header.ContextChanged();
+                pivotItem.Header = (object)header ?? item;
             }
         }
 
