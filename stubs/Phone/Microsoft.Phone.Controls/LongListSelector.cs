@@ -206,11 +206,10 @@ namespace Microsoft.Phone.Controls
                     entries.Add(new Entry(null, ListFooterTemplate, false));
                 }
             }
-            list.Items.Clear();
-            foreach (object entry in entries)
-            {
-                list.Items.Add(entry);
-            }
+            // One change, so the rows still shown keep their containers (and their state), as on the phone.
+            list.Items.List.Clear();
+            list.Items.List.AddRange(entries);
+            list.OnItemsChanged();
         }
 
         /// <summary>One row of the list: the data it shows and the template that shows it.</summary>
