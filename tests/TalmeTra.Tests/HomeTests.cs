@@ -97,6 +97,7 @@ namespace TalmeTra.Tests
             Assert.Equal(Vm.Favorites.Count.ToString(), Tile(1).Count);
             Assert.NotEqual("0", Tile(1).Count);
             Assert.Equal(Vm.HistoryVideos.Count.ToString(), Tile(2).Count);
+            Assert.Equal((Vm.DownloadedOfflineVideos.Count + Vm.DownloadingOfflineVideos.Count).ToString(), Tile(3).Count);
 
             phone.Tap("@2", 0);
             Assert.IsType<LoginPage>(phone.Page);
