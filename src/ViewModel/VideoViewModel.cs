@@ -2420,7 +2420,8 @@ namespace TalmeTra.ViewModel
                 int foundIndex = _downloadingOfflineVideos.IndexOf(oneItem);
                 _downloadingOfflineVideos.RemoveAt(foundIndex);
 
-                tableOfflineVideo.RemoveAt(foundIndex);
+                int foundIndexOffline = tableOfflineVideo.IndexOf(oneItem);
+                tableOfflineVideo.RemoveAt(foundIndexOffline);
 
                 string requestId = AddTransferRequest(oneItem);
 
@@ -2430,7 +2431,7 @@ namespace TalmeTra.ViewModel
 
                 _downloadingOfflineVideos.Insert(foundIndex, oneItem);
 
-                tableOfflineVideo.Insert(foundIndex,oneItem);
+                tableOfflineVideo.Insert(foundIndexOffline,oneItem);
 
                 tableOfflineVideo.Save();
             }

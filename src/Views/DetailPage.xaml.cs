@@ -290,6 +290,7 @@ namespace TalmeTra.Views
             // This button downloads nothing. It switches to the episode pivot and turns taps there
             // into download requests instead of playback. Nothing on this page clears the flag.
             _isSelectOfflineMode = true;
+            VideoViewModel.Instance().MarkNextPageVideoDownloadState(0);
             DetailPagePivot.SelectedIndex = 1;
         }
 

@@ -137,9 +137,15 @@ namespace System.Windows
 
         internal virtual void OnHold(GestureEventArgs e)
         {
-            if (Hold != null)
+            EventHandler<GestureEventArgs> before = Hold;
+            if (before != null)
             {
-                Hold(this, e);
+                before(this, e);
+            }
+            // A handler attached while the hold is handled (a context menu set in a Hold handler) gets it too.
+            foreach (Delegate added in Hold == null ? new Delegate[0] : Hold.GetInvocationList())
+            {
+                if (before == null || Array.IndexOf(before.GetInvocationList(), added) < 0) ((EventHandler<GestureEventArgs>)added)(this, e);
             }
         }
     }
