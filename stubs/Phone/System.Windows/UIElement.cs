@@ -137,15 +137,9 @@ namespace System.Windows
 
         internal virtual void OnHold(GestureEventArgs e)
         {
-            EventHandler<GestureEventArgs> before = Hold;
-            if (before != null)
+            if (Hold != null)
             {
-                before(this, e);
-            }
-            // A handler attached while the hold is handled (a context menu set in a Hold handler) gets it too.
-            foreach (Delegate added in Hold == null ? new Delegate[0] : Hold.GetInvocationList())
-            {
-                if (before == null || Array.IndexOf(before.GetInvocationList(), added) < 0) ((EventHandler<GestureEventArgs>)added)(this, e);
+                Hold(this, e);
             }
         }
     }
