@@ -84,6 +84,8 @@ namespace TalmeTra.Tests
             Assert.Contains("此视频受版权限制,无法缓存", phone.ScreenText());
             Assert.Throws<InvalidOperationException>(() => phone.Bar(0));
 
+            phone.Go("/Views/SettingsPage.xaml");
+            phone.Check("TipForDownloadCheckBox", false);
             DownloadMode("2991");
             int shown = phone.Shown.Count;
             phone.Tap("VideoListListBox", 1);
@@ -91,6 +93,9 @@ namespace TalmeTra.Tests
             phone.Tap("VideoListListBox", 0);
             phone.Tap("VideoListListBox", 2);
             Assert.Equal(2, Vm.DownloadedOfflineVideos.Count);
+            Assert.DoesNotContain("缓存完成", Shown(shown));   // the finish toast is off
+            phone.Go("/Views/SettingsPage.xaml");
+            phone.Check("TipForDownloadCheckBox", true);
 
             // a second visit marks what is already downloaded: the tap only says so
             DownloadMode("2991");
