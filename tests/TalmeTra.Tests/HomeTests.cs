@@ -92,10 +92,12 @@ namespace TalmeTra.Tests
             phone.Go(Phone.StartPage);
             if (UserViewModel.Instance().CurrentUser != null) phone.Do(() => UserViewModel.Instance().Logout());
             phone.Tap("@1", 5);
+            string added = Vm.CurrentEpisode.subjectId;
             phone.Bar(1);   // favourite it
             phone.Back();
             Assert.Equal(Vm.Favorites.Count.ToString(), Tile(1).Count);
             Assert.NotEqual("0", Tile(1).Count);
+            phone.Do(() => Vm.DeleteFavoriteItem(Vm.Favorites.ToList().FindIndex(e => e.subjectId == added)));
             Assert.Equal(Vm.HistoryVideos.Count.ToString(), Tile(2).Count);
             Assert.Equal((Vm.DownloadedOfflineVideos.Count + Vm.DownloadingOfflineVideos.Count).ToString(), Tile(3).Count);
 
