@@ -342,12 +342,14 @@ namespace VideoServer
             int start = int.TryParse(r["start"], out int s) && s > 0 ? s : 0, size = r.Int("size", 20);
             List<Comment> all;
             lock (gate) all = cat.comments.Where(c => c.objid == objid).OrderByDescending(c => c.time).ThenByDescending(c => int.Parse(c.id)).ToList();
-            var list = all.Skip(start).Take(size).Select(c => new Dictionary<string, string>
+            Dictionary<string, object> item(Comment c) => c == null ? null : new Dictionary<string, object>
             {
                 ["replyid"] = c.id, ["objectid"] = c.objid, ["userid"] = c.user, ["userip"] = "127.0.0.1", ["title"] = "", ["content"] = c.content,
-                ["support"] = "0", ["originalreplyid"] = "0", ["createTime"] = c.time, ["nickname"] = FindUser(c.user)?.nickName ?? c.user,
-                ["smallphoto"] = "", ["userspacelink"] = "",
-            });
+                ["support"] = "0", ["originalreplyid"] = c.re ?? "0", ["createTime"] = c.time, ["nickname"] = FindUser(c.user)?.nickName ?? c.user,
+                ["smallphoto"] = "", ["userspacelink"] = "", ["originalreply"] = c.re == null ? null : item(cat.comments.FirstOrDefault(o => o.id == c.re)),
+            };
+            List<Dictionary<string, object>> list;
+            lock (gate) list = all.Skip(start).Take(size).Select(item).ToList();
             return Json(new { status = "1", statusText = "ok", data = new { count = all.Count.ToString(), start = start.ToString(), size = size.ToString(), list } });
         }
 
@@ -592,7 +594,7 @@ namespace VideoServer
         private sealed class News { public string id, title, kind, up, des; public long play; public double score; public int minutes; }
         private sealed class Topic { public string id, name; public List<string> items; }
         private sealed class ReviewRec { public string sid, user, score, title, content, time; }
-        private sealed class Comment { public string id, objid, objtype, user, content, time; }
+        private sealed class Comment { public string id, objid, objtype, user, content, time, re; }
         private sealed class UserRec { public string passport, nickName, pwdMd5; }
         private sealed class Update { public string sver, tip, url, nativeIp; public bool critical; }
         private sealed class Hist { public string vid, t, client; public DateTime time; }
