@@ -147,8 +147,8 @@ namespace PhoneHost
                 try
                 {
                     Idle = UiThread.RunUntilIdle(Cap);
-                    long activity = Interlocked.Read(ref Server.Activity);
-                    if (!Idle || (activity == seen && Volatile.Read(ref Server.InFlight) == 0) || watch.Elapsed > Cap)
+                    long activity = Interlocked.Read(ref VideoServer.Server.Activity);
+                    if (!Idle || (activity == seen && Volatile.Read(ref VideoServer.Server.InFlight) == 0) || watch.Elapsed > Cap)
                     {
                         break;
                     }

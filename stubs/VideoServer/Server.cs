@@ -50,9 +50,9 @@ namespace VideoServer
         public int Port { get; private set; }
         public string ProxyUrl { get { return "http://127.0.0.1:" + Port; } }
 
-        /// <summary>Requests being answered now, and requests begun or ended so far: a host waits on these until the app is idle.</summary>
-        public int InFlight;
-        public long Activity;
+        /// <summary>Requests (and tunnel handshakes) being answered now in this process, and requests begun or ended so far: a host waits on these until the app is idle.</summary>
+        public static int InFlight;
+        public static long Activity;
 
         /// <summary>Starts a server on 127.0.0.1:port (0 = a free port) and returns once it listens.</summary>
         public static Server Start(int port = 0)
@@ -99,10 +99,10 @@ namespace VideoServer
             server.App = builder.Build();
             server.App.Use(async (context, next) =>
             {
-                Interlocked.Increment(ref server.InFlight);
-                Interlocked.Increment(ref server.Activity);
+                Interlocked.Increment(ref InFlight);
+                Interlocked.Increment(ref Activity);
                 try { await next(); }
-                finally { Interlocked.Decrement(ref server.InFlight); Interlocked.Increment(ref server.Activity); }
+                finally { Interlocked.Decrement(ref InFlight); Interlocked.Increment(ref Activity); }
             });
             server.Api = new Api();
             server.Api.Map(server.App);
@@ -158,8 +158,10 @@ namespace VideoServer
             IDuplexPipe plain = connection.Transport;
             using (SslStream tls = new SslStream(new PipeStream(input.AsStream(true), plain.Output.AsStream(true))))
             {
+                Interlocked.Increment(ref InFlight);
                 try { await tls.AuthenticateAsServerAsync(new SslServerAuthenticationOptions { ServerCertificate = Certificate }); }
                 catch (Exception e) { Log("tunnel TLS failed: " + e.Message); return; }
+                finally { Interlocked.Decrement(ref InFlight); Interlocked.Increment(ref Activity); }
                 connection.Transport = new DuplexPipe { Input = PipeReader.Create(tls), Output = PipeWriter.Create(tls) };
                 try { await next(connection); }
                 finally { connection.Transport = plain; }
