@@ -2994,7 +2994,7 @@ namespace TalmeTra.ViewModel
                 }
             }
 
-            NotifyPropertyChanged("HistoryVideoInfos");
+            NotifyPropertyChanged("HistoryVideos");
             UpdateHomeViewItemCount(Constant.ID_HISTORY, _historyVideos.Count());
 
             NotifyPropertyChanged("LastPlayed");

@@ -86,7 +86,7 @@ namespace System.Windows.Controls
         public event RoutedEventHandler BufferingProgressChanged;
         public event RoutedEventHandler DownloadProgressChanged;
 
-        /// <summary>Plays a local file: the stream's length stands for its duration (one second per 100 kB, at least ten).</summary>
+        /// <summary>Plays a local file: its MP4 header's duration, else the stream's length stands for it (one second per 100 kB, at least ten).</summary>
         public void SetSource(Stream stream)
         {
             source = null;
@@ -99,13 +99,14 @@ namespace System.Windows.Controls
             catch (NotSupportedException)
             {
             }
+            TimeSpan? stated = length > 0 ? Mvhd(stream) : null;
             int ticket = ++opening;
             SetState(MediaElementState.Opening);
             Dispatcher.BeginInvoke(delegate
             {
                 if (ticket == opening)
                 {
-                    Opened(length > 0 ? TimeSpan.FromSeconds(Math.Max(10, length / 100000)) : TimeSpan.Zero, length > 0 ? null : new InvalidDataException("The media stream is empty."));
+                    Opened(stated ?? (length > 0 ? TimeSpan.FromSeconds(Math.Max(10, length / 100000)) : TimeSpan.Zero), length > 0 ? null : new InvalidDataException("The media stream is empty."));
                 }
             });
         }
@@ -160,7 +161,7 @@ namespace System.Windows.Controls
             }
         }
 
-        /// <summary>Asks for the media with a HEAD request (through the proxy); an answer with a length opens it.</summary>
+        /// <summary>Asks for the media's first bytes (through the proxy); an answer opens it, with the duration its MP4 header states (else from its length).</summary>
         void Open(Uri uri)
         {
             int ticket = opening;
@@ -178,12 +179,13 @@ namespace System.Windows.Controls
                 try
                 {
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
-                    request.Method = "HEAD";
+                    request.AddRange(0, 511);
                     request.Timeout = 15000;
                     using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    using (Stream body = response.GetResponseStream())
                     {
                         long length = response.ContentLength;
-                        duration = length > 0 ? TimeSpan.FromSeconds(Math.Max(10, length / 100000)) : StreamLength;
+                        duration = Mvhd(body) ?? (length > 0 ? TimeSpan.FromSeconds(Math.Max(10, length / 100000)) : StreamLength);
                     }
                 }
                 catch (Exception e)
@@ -199,6 +201,28 @@ namespace System.Windows.Controls
                     }
                 });
             });
+        }
+
+        /// <summary>The duration an MP4's movie header (mvhd, version 0) states in its first 512 bytes, if it has one.</summary>
+        static TimeSpan? Mvhd(Stream stream)
+        {
+            byte[] head = new byte[512];
+            int n = 0, read;
+            while (n < head.Length && (read = stream.Read(head, n, head.Length - n)) > 0) n += read;
+            for (int i = 4; i + 24 <= n; i++)
+            {
+                if (head[i] == 'm' && head[i + 1] == 'v' && head[i + 2] == 'h' && head[i + 3] == 'd' && head[i + 4] == 0)
+                {
+                    long scale = U32(head, i + 16), units = U32(head, i + 20);
+                    return scale > 0 ? TimeSpan.FromSeconds((double)units / scale) : (TimeSpan?)null;
+                }
+            }
+            return null;
+        }
+
+        static long U32(byte[] b, int i)
+        {
+            return ((long)b[i] << 24) | ((long)b[i + 1] << 16) | ((long)b[i + 2] << 8) | b[i + 3];
         }
 
         void Opened(TimeSpan duration, Exception error)

@@ -82,9 +82,14 @@ namespace System.Windows
             e.OriginalSource = this;
             for (UIElement element = this; element != null && !e.Handled; element = element.LogicalParent)
             {
+                Holding = element;
                 element.OnHold(e);
             }
+            Holding = null;
         }
+
+        /// <summary>The element whose Hold handlers are running (a context menu set there opens at once).</summary>
+        internal static UIElement Holding;
 
         /// <summary>Host: a key pressed and released while this element has the focus (KeyDown and KeyUp bubble up the tree).</summary>
         public void RaiseKey(Key key)
