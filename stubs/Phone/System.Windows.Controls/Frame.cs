@@ -147,7 +147,8 @@ namespace System.Windows.Controls
 
         void Arrive(Page page, Uri source, NavigationMode mode, bool initiator)
         {
-            page.NavigationContext = new NavigationContext(PhoneStub.XamlLoader.ParseQuery(source));
+            // Back to a kept page instance keeps its context (keys the page removed stay removed).
+            if (mode != NavigationMode.Back || page.NavigationContext == null) page.NavigationContext = new NavigationContext(PhoneStub.XamlLoader.ParseQuery(source));
             CurrentSource = source;
             Content = page;
             NavigationEventArgs e = new NavigationEventArgs(page, source, mode, initiator);
