@@ -52,7 +52,7 @@ namespace TalmeTra.Tests
 
             phone.End("ChannelNewests");
             Assert.Contains("海风与猫", phone.ScreenText());
-            Assert.Equal(13, VideoViewModel.Instance().ChannelNewests.Count);
+            Assert.Equal(14, VideoViewModel.Instance().ChannelNewests.Count);
             phone.End("ChannelNewests");
             Assert.Contains("已经到底了", phone.ScreenText());
 
@@ -60,7 +60,7 @@ namespace TalmeTra.Tests
             InOrder(phone.ScreenText(), "星河彼岸", "雨巷追风");
             phone.Select("ChannelPagePivot", 2);
             phone.End("ChannelScores");
-            Assert.Equal(13, VideoViewModel.Instance().ChannelScores.Count);
+            Assert.Equal(14, VideoViewModel.Instance().ChannelScores.Count);
             Assert.True(VideoViewModel.Instance().ChannelScores.All(e => e.categoryId == "1"));
 
             phone.Tap("ChannelScores", 1);
