@@ -286,7 +286,7 @@ namespace VideoServer
             On(ApiHost, "/stat/update/", r => Recorded("version report", r));
             On(MHost, "/api/push/deviceToken.action", r => Recorded("push token", r));
             On(StatsHost, "/mc.gif", r => { Recorded("push feedback", r); return Results.Bytes(Gif, "image/gif"); });
-            On(null, "/b", r => r["c1"] == null ? NotFound() : Recorded("page-view beacon", r));   // the third-party scorecard beacon, whatever its host
+            On(null, "/b", r => r["c1"] == null ? NotFound() : Recorded("page-view beacon", r));   // the third-party page-view beacon, whatever its host
             On(MHost, "/client/tv/webVideoUrl.action", r => SharePage(r));
 
             // microblog share (https, through CONNECT)
