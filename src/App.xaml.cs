@@ -62,6 +62,7 @@ namespace TalmeTra
 
         /// <summary>
         /// 版本更新提示: a critical update only offers the store, a general one can be declined.
+        /// Then the start-screen recommendation.
         /// </summary>
         private void OnServerFlagInfoComplete(string result, string tip)
         {
@@ -76,6 +77,12 @@ namespace TalmeTra
                 {
                     CommonUtility.OpenMarketplaceDetailTask();
                 }
+            }
+            // A plain launch still on the home page shows the start-screen recommendation cached
+            // for now; Back leads home.
+            if (LoadingModel.Instance().Item != null && RootFrame.CurrentSource == new Uri("/Views/MainPage.xaml", UriKind.Relative))
+            {
+                RootFrame.Navigate(new Uri("/Views/TopRecommendScreenPage.xaml", UriKind.Relative));
             }
         }
 

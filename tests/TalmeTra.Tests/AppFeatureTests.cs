@@ -181,11 +181,16 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
-        public void ThePromoPageShowsTheItemOfNow()
+        public void APlainStartShowsThePromoOfNowAndBackGoesHome()
         {
-            phone.Go("/Views/TopRecommendScreenPage.xaml");
+            phone.Do(() => LoadingModel.Instance().TryGetLoadingItem(DateTime.Now));   // cached by an earlier start
+            phone.Go(Phone.StartPage);
+            phone.Do(PhoneApplicationService.Current.RaiseLaunching);
+            WaitFor(() => phone.Page is TopRecommendScreenPage);
             Assert.Contains("长安夜雨 全集上线", phone.ScreenText());
-            Assert.Equal("202", LoadingModel.Instance().Item.subjectId);
+            phone.Back();
+            Assert.IsType<MainPage>(phone.Page);
+            Assert.Contains("星河彼岸", phone.ScreenText());
 
             phone.Do(() => LoadingModel.Instance().TryGetLoadingItem(new DateTime(2012, 4, 30)));
             Assert.Equal("2", LoadingModel.Instance().Item.id);
