@@ -298,9 +298,8 @@ namespace TalmeTra.Utility
 
         #region pin tile
         /// <summary>
-        /// A tile is identified by uri + "?" + httpArgs. The match is a substring test, so
-        /// "/P.xaml?id=1" also matches a tile for "/P.xaml?id=12". A new tile is created only if
-        /// none matches.
+        /// A tile is identified by its whole address, uri + "?" + httpArgs. A new tile is created
+        /// only if none matches.
         /// </summary>
         public static void CreateTile(string uri, HttpArgs httpArgs, StandardTileData newTileData)
         {
@@ -308,7 +307,7 @@ namespace TalmeTra.Utility
             string fullUri = uri + "?" + content;
             ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x =>
                 {
-                    return x.NavigationUri.ToString().Contains(fullUri);
+                    return x.NavigationUri.ToString() == fullUri;
                 });
             if (tile == null)
             {
@@ -325,7 +324,7 @@ namespace TalmeTra.Utility
             string fullUri = uri + "?" + content;
             ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x =>
                 {
-                    return x.NavigationUri.ToString().Contains(fullUri);
+                    return x.NavigationUri.ToString() == fullUri;
                 });
             if (tile != null)
             {
@@ -357,7 +356,7 @@ namespace TalmeTra.Utility
         }
 
         /// <summary>
-        /// Uses the same substring match as CreateTile, with the same false matches.
+        /// Uses the same whole-address match as CreateTile.
         /// </summary>
         public static bool IsAlreadyPin(string uri, HttpArgs httpArgs)
         {

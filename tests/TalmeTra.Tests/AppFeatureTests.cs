@@ -35,10 +35,16 @@ namespace TalmeTra.Tests
         {
             phone.Go(Phone.StartPage);
             phone.Select("mainPagePivot", 3);
-            phone.Hold("@1", 1);
+            phone.Hold("@1", 3);
+            phone.Menu(0);                                  // 动漫 (channelId=16), then 电影 (channelId=1)
+            phone.Hold("@1", 0);
             phone.Menu(0);
-            ShellTile tile = Phone.Tiles().Single(t => t.NavigationUri.ToString() == "/Views/ChannelPage.xaml?channelId=2");
-            phone.Hold("@1", 1);
+            ShellTile tile = Phone.Tiles().Single(t => t.NavigationUri.ToString() == "/Views/ChannelPage.xaml?channelId=1");
+            ShellTile cartoon = Phone.Tiles().Single(t => t.NavigationUri.ToString() == "/Views/ChannelPage.xaml?channelId=16");
+            phone.Hold("@1", 3);
+            Assert.Contains("固定到开始屏幕 (disabled)", phone.ScreenText());
+            phone.Back();
+            phone.Hold("@1", 0);
             Assert.Contains("固定到开始屏幕 (disabled)", phone.ScreenText());
             phone.Back();                                   // closes the menu, no exit prompt
             Assert.IsType<MainPage>(phone.Page);
@@ -50,6 +56,7 @@ namespace TalmeTra.Tests
             Assert.IsType<MainPage>(phone.Page);
             Assert.Equal(3, phone.Find<Pivot>("mainPagePivot").SelectedIndex);
             tile.Delete();
+            cartoon.Delete();
             Assert.Empty(phone.Errors);
         }
 
