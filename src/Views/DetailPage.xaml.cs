@@ -89,23 +89,6 @@ namespace TalmeTra.Views
 
             //tip:消除pivot第一次加载时的页头抖动
             DetailPagePivot.Title = new TextBlock();
-
-            if (ApplicationBar != null && ApplicationBar.MenuItems != null && ApplicationBar.MenuItems.Count > 0)
-            {
-                ApplicationBarMenuItem pinToStartMenuItem = ApplicationBar.MenuItems[0] as ApplicationBarMenuItem;
-                if (pinToStartMenuItem != null)
-                {
-                    //固定到开始菜单的判断
-                    String uri = "/Views/DetailPage.xaml";
-                    HttpArgs args = new HttpArgs();
-                    // These args must match the ones built in pinToStartMenuItem_Click, or
-                    // IsAlreadyPin will not recognise an existing tile. CurrentEpisode must be
-                    // non-null here.
-                    args["subjectId"] = VideoViewModel.Instance().CurrentEpisode.subjectId;
-
-                    pinToStartMenuItem.IsEnabled = !CommonUtility.IsAlreadyPin(uri, args);
-                }
-            }
         }
 
         // When navigated away from (media player, web site)
@@ -138,6 +121,22 @@ namespace TalmeTra.Views
         private void InitData()
         {
             ((ApplicationBarIconButton)ApplicationBar.Buttons[1]).IsEnabled = VideoViewModel.Instance().CurrentItemNotSavedToFavorite();
+            if (ApplicationBar != null && ApplicationBar.MenuItems != null && ApplicationBar.MenuItems.Count > 0)
+            {
+                ApplicationBarMenuItem pinToStartMenuItem = ApplicationBar.MenuItems[0] as ApplicationBarMenuItem;
+                if (pinToStartMenuItem != null)
+                {
+                    //固定到开始菜单的判断
+                    String uri = "/Views/DetailPage.xaml";
+                    HttpArgs args = new HttpArgs();
+                    // These args must match the ones built in pinToStartMenuItem_Click, or
+                    // IsAlreadyPin will not recognise an existing tile. CurrentEpisode must be
+                    // non-null here.
+                    args["subjectId"] = VideoViewModel.Instance().CurrentEpisode.subjectId;
+
+                    pinToStartMenuItem.IsEnabled = !CommonUtility.IsAlreadyPin(uri, args);
+                }
+            }
             CommonUtility.ShowSystemTrayProgressIndicater(true);
             VideoViewModel.Instance().GetDetailInfo(VideoViewModel.Instance().CurrentEpisode.subjectId, VideoViewModel.Instance().CurrentEpisode.ChannelId, delegate(string result) {
 

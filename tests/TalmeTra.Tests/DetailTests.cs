@@ -143,10 +143,12 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
-        public void TappingARelatedTitleReloadsThePageForItWithItsOwnFavouriteState()
+        public void TappingARelatedTitleReloadsThePageForItWithItsOwnFavouriteAndPinState()
         {
             AddFavourite("101");
             Assert.False(Button(1).IsEnabled);
+            phone.BarMenu(0);
+            ShellTile tile = Phone.Tiles().Single(t => t.NavigationUri.ToString() == "/Views/DetailPage.xaml?subjectId=101");
             phone.Select("DetailPagePivot", 3);
             phone.Select("RecommendListBox", 1);
             Assert.IsType<DetailPage>(phone.Page);
@@ -156,6 +158,8 @@ namespace TalmeTra.Tests
             Assert.Equal(10, Items("RecommendListBox"));
             Assert.Equal(0, Items("WanderfulReviewListBox"));
             Assert.True(Button(1).IsEnabled);
+            Assert.True(((ApplicationBarMenuItem)phone.Page.ApplicationBar.MenuItems[0]).IsEnabled);
+            tile.Delete();
             RemoveFavourites("101");
         }
 
