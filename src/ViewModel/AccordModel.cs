@@ -275,16 +275,14 @@ namespace TalmeTra.ViewModel
             if ( DeviceNetworkInformation.IsWiFiEnabled )
                 isnet = "1";
 
-            // CurrentVideo is read on the worker thread, so it must still be set when the worker
-            // starts.
+            // The video and play time are those the call that started the worker had.
+            Tuple<CurrentVideo, string> call = (Tuple<CurrentVideo, string>)e.Argument;
             HttpArgs args = new HttpArgs();
-            args[ "type" ] = VideoViewModel.Instance().CurrentVideo.TypeId;
+            args[ "type" ] = call.Item1.TypeId;
             args[ "code" ] = "0";
-            args[ "vid" ] = VideoViewModel.Instance().CurrentVideo.PlayId;
-            args[ "aid" ] = VideoViewModel.Instance().CurrentVideo.SubjectId;
-            // The value comes from the shared field as it is when the worker runs, not from the
-            // argument of the call that started the worker.
-            args[ "ontime" ] = OnTime;
+            args[ "vid" ] = call.Item1.PlayId;
+            args[ "aid" ] = call.Item1.SubjectId;
+            args[ "ontime" ] = call.Item2;
             args[ "plat" ] = Constant.PLATFORM;
             args[ "sysver" ] = Environment.OSVersion.Version.ToString();
             args[ "uid" ] = AppSetting.Uid;
@@ -312,8 +310,6 @@ namespace TalmeTra.ViewModel
                 AddCurrentArgsToDB( args );
         }
 
-        private string OnTime;
-
         /// <summary>
         /// 上传统计参数
         /// </summary>
@@ -324,13 +320,11 @@ namespace TalmeTra.ViewModel
             if (string.IsNullOrEmpty(onTime) || onTime == "0")
                 return;
 
-            OnTime = onTime;
-
             BackgroundWorker PlayAccordWork = new BackgroundWorker();
 
             PlayAccordWork.DoWork += new DoWorkEventHandler( PlayAccord );
             PlayAccordWork.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs e) => { };
-            PlayAccordWork.RunWorkerAsync();
+            PlayAccordWork.RunWorkerAsync(Tuple.Create(VideoViewModel.Instance().CurrentVideo, onTime));
         }
         /// <summary> 
         /// 上传comscorePV

@@ -226,5 +226,18 @@ namespace TalmeTra.Tests
             Assert.DoesNotContain(phone.Server.Api.Records, r => r.StartsWith("play stat") && System.Text.RegularExpressions.Regex.IsMatch(r, "ontime=0(&|$)"));
             Assert.Contains(phone.Server.Api.Records, r => r.StartsWith("version report") && r.Contains("sver=" + Constant.VERSION));
         }
+
+        [Fact]
+        public void NextEpisodeSendsThePlayTimeOfTheVideoItLeaves()
+        {
+            phone.Go("/Views/DetailPage.xaml?subjectId=202");
+            phone.Tap("imageButton");
+            phone.Wait(10);
+            string left = "vid=20201&aid=202&ontime=" + (int)phone.Find<MediaElement>("MediaElement").Position.TotalSeconds + "&";
+            phone.Tap("nextImage");
+            WaitFor(() => phone.Server.Api.Records.Any(r => r.StartsWith("play stat") && r.Contains(left)));
+            Assert.DoesNotContain(phone.Server.Api.Records, r => r.StartsWith("play stat") && r.Contains(left.Replace("20201", "20202")));
+            phone.Back();
+        }
     }
 }
