@@ -1676,7 +1676,7 @@ namespace TalmeTra.ViewModel
             }
 
             // 只能存放十条， 去除最后的
-            if (keyWordsFromDataBase.Count > 10 )
+            if (keyWordsFromDataBase.Count >= 10 )
             {
                 VideoDatabaseService.Instance().DataBase.Table<KeyWord>(Constant.TABELNAME_KEYWORD).RemoveAt(keyWordsFromDataBase.Count - 1);
 

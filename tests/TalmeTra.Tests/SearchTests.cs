@@ -93,7 +93,7 @@ namespace TalmeTra.Tests
             Assert.Equal(Visibility.Visible, phone.Find<ListBox>("keywordList").Visibility);
             Assert.Equal(new[] { "词5", "词11", "词10" }, shown.Take(3));
             Assert.Single(shown, "词5");
-            Assert.Equal(11, shown.Count);   // the cap the code sets: more than ten trims one before inserting
+            Assert.Equal(10, shown.Count);   // 只能存放十条
             Assert.DoesNotContain("词0", shown);
         }
     }
