@@ -271,8 +271,8 @@ namespace TalmeTra.Utility
             {
                 return false;
             }
-            // The ending must be 2–4 letters, or 1–3 digits for a bracketed address.
-            return System.Text.RegularExpressions.Regex.IsMatch(source, @"^([\w-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([\w-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            // The ending must be 2–7 letters (.example, as suggested), or 1–3 digits for a bracketed address.
+            return System.Text.RegularExpressions.Regex.IsMatch(source, @"^([\w-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([\w-]+\.)+))([a-zA-Z]{2,7}|[0-9]{1,3})(\]?)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         }
 
         /// <summary>
@@ -365,7 +365,7 @@ namespace TalmeTra.Utility
             string fullUri = uri + "?" + content;
             ShellTile tile = ShellTile.ActiveTiles.FirstOrDefault(x =>
             {
-                return x.NavigationUri.ToString().Contains(fullUri);
+                return x.NavigationUri.ToString() == fullUri;
             });
             if (tile != null)
             {

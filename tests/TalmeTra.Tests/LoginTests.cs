@@ -83,6 +83,20 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
+        public void APickedSuggestionPassesTheCheckAndSignsIn()
+        {
+            StartSignedOut();
+            phone.Go("/Views/LoginPage.xaml?root=MainPage");
+            phone.Type("NameTextBox", "hai");
+            phone.Tap("WebSuffixList", 0);
+            phone.Type("CodeTextBox", "hai2012");
+            phone.Bar(0);
+            Assert.IsType<UserPage>(phone.Page);
+            Assert.Equal("hai@portal-mail.example", Users.CurrentUser.passport);
+            SignOut();
+        }
+
+        [Fact]
         public void TheUserPageShowsTheServersDetailsAndLogsOut()
         {
             StartSignedOut();
