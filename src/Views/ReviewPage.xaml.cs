@@ -83,12 +83,14 @@ namespace TalmeTra.Views
                     VisualStateGroup group = CommonUtility.FindVisualState(root, "ScrollStates");
                     if (group != null)
                     {
+                        group.CurrentStateChanging -= group_CurrentStateChanging;   // Loaded comes again on each return: each handler is added once
                         group.CurrentStateChanging += new EventHandler<VisualStateChangedEventArgs>(group_CurrentStateChanging);
                     }
 
                     VisualStateGroup vgroup = CommonUtility.FindVisualState(root, "VerticalCompression");
                     if (vgroup != null)
                     {
+                        vgroup.CurrentStateChanging -= vgroup_CurrentStateChanging;
                         vgroup.CurrentStateChanging += new EventHandler<VisualStateChangedEventArgs>(vgroup_CurrentStateChanging);
                     }
                 }

@@ -60,6 +60,20 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
+        public void AfterTheLoginDetourOneEndAddsEachCommentOnce()
+        {
+            SignOut();
+            phone.Go("/Views/DetailPage.xaml?subjectId=102");
+            phone.Bar(3);
+            phone.Answer(true);
+            phone.Tap("ReviewTextBox");
+            Assert.IsType<LoginPage>(phone.Page);
+            phone.Back();
+            phone.End("@1");
+            Assert.Single(Comments().Items.Cast<listItem>(), c => c.content == "面包看饿了");
+        }
+
+        [Fact]
         public void PostingAsksForLoginChecksTheTextAndShowsTheCommentOnTop()
         {
             SignOut();
