@@ -112,7 +112,7 @@ namespace VideoServer
                 ["mobileUrl"] = last["mobileUrl"], ["pid"] = last["playId"], ["typeId"] = ch.typeId, ["timeLength"] = (t.minutes * 60).ToString(),
                 ["verBigPic"] = Pic(t.id + "_vb"), ["verSmallPic"] = Pic(t.id + "_vs"), ["bigPic"] = Pic(t.id + "_b"), ["smallPic"] = Pic(t.id + "_s"),
                 ["horBigPic"] = Pic(t.id + "_hb"), ["horSmallPic"] = Pic(t.id + "_hs"), ["vTV_IS_DOWNLOAD"] = t.noDownload ? "0" : "1",
-                ["ipadNot"] = t.web ? "1" : "0", ["vIP_LIMIT"] = "0", ["only"] = "0", ["vTV_EFFECTIVE"] = "1", ["videoStatus"] = "正片", ["recommend"] = "20",
+                ["ipadNot"] = t.web ? "1" : "0", ["vIP_LIMIT"] = t.ipLimit ? "1" : "0", ["only"] = "0", ["vTV_EFFECTIVE"] = "1", ["videoStatus"] = "正片", ["recommend"] = "20",
                 ["hasSingle"] = count > 1 ? "1" : "0", ["media"] = ch.name,
             };
         }
@@ -590,7 +590,7 @@ namespace VideoServer
         private sealed class Title
         {
             public string id, c, title, type, area, year, up, actors, director, des;
-            public long play; public double score; public int minutes, eps, open, close; public bool noDownload, web; public int noUrl; public List<string> videos;
+            public long play; public double score; public int minutes, eps, open, close; public bool noDownload, web, ipLimit; public int noUrl; public List<string> videos;
             [System.Text.Json.Serialization.JsonIgnore] public List<Dictionary<string, string>> list = new List<Dictionary<string, string>>();
             [System.Text.Json.Serialization.JsonIgnore] public Dictionary<string, string> episode;
         }

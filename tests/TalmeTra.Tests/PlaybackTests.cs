@@ -69,6 +69,15 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
+        public void ATitleLimitedToItsRegionIsRefusedOutsideIt()
+        {
+            phone.Go("/Views/DetailPage.xaml?subjectId=113");
+            phone.Tap("imageButton");
+            Assert.Contains("此视频受版权限制,无法播放", phone.Shown.Last());
+            Assert.IsType<DetailPage>(phone.Page);
+        }
+
+        [Fact]
         public void ControlsPauseSeekMuteStretchAndHideThePanel()
         {
             Play("星河彼岸");
