@@ -70,6 +70,7 @@ namespace PhoneHost
         {
             Phone phone = new Phone { Server = server, ownsServer = owns };
             UseServer(server);
+            VideoServer.Server.Refusing = !DeviceNetworkInformation.IsNetworkAvailable;
             UiThread.Attach();
             Watch();
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -432,6 +433,7 @@ namespace PhoneHost
         {
             bool wifi = kind == "wifi" || kind == "both", cell = kind == "cell" || kind == "both";
             if (!wifi && !cell && kind != "none") throw new ArgumentException("net wifi|cell|both|none");
+            VideoServer.Server.Refusing = !wifi && !cell;
             Do(delegate { DeviceNetworkInformation.SetNetwork(wifi, cell); });
         }
 

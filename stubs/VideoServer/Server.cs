@@ -54,6 +54,9 @@ namespace VideoServer
         public static int InFlight;
         public static long Activity;
 
+        /// <summary>Set by a phone host while none of the phone's radios is on: every request is refused (the connection is dropped unanswered).</summary>
+        public static bool Refusing;
+
         /// <summary>Starts a server on 127.0.0.1:port (0 = a free port) and returns once it listens.</summary>
         public static Server Start(int port = 0)
         {
@@ -99,6 +102,7 @@ namespace VideoServer
             server.App = builder.Build();
             server.App.Use(async (context, next) =>
             {
+                if (Refusing) { context.Abort(); return; }
                 Interlocked.Increment(ref InFlight);
                 Interlocked.Increment(ref Activity);
                 try { await next(); }

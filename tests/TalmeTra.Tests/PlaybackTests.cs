@@ -69,6 +69,25 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
+        public void WithoutNetworkThePlayerShowsTheNetworkBoxAndGoesBack()
+        {
+            phone.Go("/Views/DetailPage.xaml?subjectId=201");
+            try
+            {
+                phone.Net("none");
+                phone.Tap("imageButton");
+                Assert.Contains("视频加载失败", phone.ScreenText());
+                phone.Wait(2);
+                Assert.Contains("无法连接服务器，请检查您的网络连接.", phone.Shown.Last());
+                Assert.IsType<DetailPage>(phone.Page);
+            }
+            finally
+            {
+                phone.Net("both");
+            }
+        }
+
+        [Fact]
         public void ControlsPauseSeekMuteStretchAndHideThePanel()
         {
             Play("星河彼岸");

@@ -1,5 +1,6 @@
-// Stand-in for the phone SDK's Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation: the radios as the host sets them.
+// Stand-in for the phone SDK's Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation: the radios as the host sets them, kept (as the phone keeps them) in a file of the phone's storage.
 using System;
+using System.IO;
 
 namespace Microsoft.Phone.Net.NetworkInformation
 {
@@ -10,12 +11,13 @@ namespace Microsoft.Phone.Net.NetworkInformation
         }
     }
 
-    /// <summary>Wi-Fi and cellular data start on; the host changes them with <see cref="SetNetwork"/>.</summary>
+    /// <summary>On a new phone Wi-Fi and cellular data are on; the host changes them with <see cref="SetNetwork"/>, and they stay so across starts.</summary>
     public static class DeviceNetworkInformation
     {
         static readonly object gate = new object();
-        static bool wiFi = true;
-        static bool cellular = true;
+        static readonly string Radios = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Radios.txt");
+        static bool wiFi = !File.Exists(Radios) || File.ReadAllText(Radios).Contains("wifi");
+        static bool cellular = !File.Exists(Radios) || File.ReadAllText(Radios).Contains("cell");
 
         public static bool IsWiFiEnabled
         {
@@ -71,6 +73,8 @@ namespace Microsoft.Phone.Net.NetworkInformation
                 }
                 wiFi = wiFiEnabled;
                 cellular = cellularDataEnabled;
+                Directory.CreateDirectory(Path.GetDirectoryName(Radios));
+                File.WriteAllText(Radios, (wiFi ? "wifi " : "") + (cellular ? "cell" : ""));
             }
             EventHandler<NetworkNotificationEventArgs> handler = NetworkAvailabilityChanged;
             if (handler != null)
