@@ -154,6 +154,27 @@ namespace TalmeTra.Tests
         }
 
         [Fact]
+        public void UnderCellularADownloadWaitsForWiFiAndThenFinishes()
+        {
+            ClearDownloads();
+            try
+            {
+                phone.Net("cell");
+                DownloadMode("201");
+                phone.Tap("VideoListListBox", 0);
+                Assert.Equal(TransferStatus.WaitingForWiFi, Vm.DownloadingOfflineVideos.Single().TransferStatus);
+                int shown = phone.Shown.Count;
+                phone.Net("wifi");
+                Assert.Contains("#青石巷人家第1集#已经缓存完成", Shown(shown));
+            }
+            finally
+            {
+                phone.Net("both");
+            }
+            ClearDownloads();
+        }
+
+        [Fact]
         public void ClearingTheCacheRemovesDownloadsTablesAndTilesAndZeroesTheHomeCounts()
         {
             ClearDownloads();

@@ -1,4 +1,5 @@
 // Stand-in for the phone SDK's Microsoft.Phone.BackgroundTransfer.BackgroundTransferService: carries downloads out for real into the isolated store.
+// The stand-in phone is on external power, so a request never waits for it (AllowBattery changes nothing).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,12 +9,15 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using Microsoft.Phone.Net.NetworkInformation;
 using PhoneStub;
 
 namespace Microsoft.Phone.BackgroundTransfer
 {
     /// <summary>
-    /// The phone's transfer queue. Add starts the download at once with HttpClient (through the
+    /// The phone's transfer queue. A request without AllowCellular in its TransferPreferences needs
+    /// Wi-Fi: while the radio it needs is off it waits (WaitingForWiFi, or Waiting), and it starts
+    /// when the radios change so that it can go. Otherwise Add starts the download at once with HttpClient (through the
     /// default proxy, so http_proxy applies) into DownloadLocation in the application's isolated store
     /// (a path under Shared/Transfers). The request moves to Transferring when the answer's headers
     /// arrive, reports progress while the body comes in, and ends Completed with the answer's
@@ -28,6 +32,21 @@ namespace Microsoft.Phone.BackgroundTransfer
         static readonly List<BackgroundTransferRequest> requests = new List<BackgroundTransferRequest>();
         static readonly Dictionary<BackgroundTransferRequest, CancellationTokenSource> running =
             new Dictionary<BackgroundTransferRequest, CancellationTokenSource>();
+        static readonly List<BackgroundTransferRequest> waiting = new List<BackgroundTransferRequest>();
+
+        static BackgroundTransferService()
+        {
+            DeviceNetworkInformation.NetworkAvailabilityChanged += delegate
+            {
+                List<BackgroundTransferRequest> ready;
+                lock (requests)
+                {
+                    ready = waiting.FindAll(CanGo);
+                    waiting.RemoveAll(CanGo);
+                }
+                ready.ForEach(Start);
+            };
+        }
 
         /// <summary>The queued requests; each enumeration lists them as they are then.</summary>
         public static IEnumerable<BackgroundTransferRequest> Requests
@@ -49,8 +68,7 @@ namespace Microsoft.Phone.BackgroundTransfer
             {
                 throw new InvalidOperationException("DownloadLocation is not set.");
             }
-            string path = StorePath(request.DownloadLocation);
-            CancellationTokenSource cancel = new CancellationTokenSource();
+            StorePath(request.DownloadLocation);
             lock (requests)
             {
                 if (requests.Contains(request))
@@ -58,6 +76,33 @@ namespace Microsoft.Phone.BackgroundTransfer
                     throw new InvalidOperationException("The request has already been added.");
                 }
                 requests.Add(request);
+                if (!CanGo(request))
+                {
+                    waiting.Add(request);
+                    TransferStatus status = (request.TransferPreferences & TransferPreferences.AllowCellular) != 0 ? TransferStatus.Waiting : TransferStatus.WaitingForWiFi;
+                    Post(request, delegate
+                    {
+                        request.TransferStatus = status;
+                        request.RaiseStatusChanged();
+                    });
+                    return;
+                }
+            }
+            Start(request);
+        }
+
+        static bool CanGo(BackgroundTransferRequest request)
+        {
+            return DeviceNetworkInformation.IsWiFiEnabled
+                || ((request.TransferPreferences & TransferPreferences.AllowCellular) != 0 && DeviceNetworkInformation.IsCellularDataEnabled);
+        }
+
+        static void Start(BackgroundTransferRequest request)
+        {
+            string path = StorePath(request.DownloadLocation);
+            CancellationTokenSource cancel = new CancellationTokenSource();
+            lock (requests)
+            {
                 running.Add(request, cancel);
             }
             UiThread.OperationStarted();
@@ -92,6 +137,7 @@ namespace Microsoft.Phone.BackgroundTransfer
                 {
                     throw new InvalidOperationException("The request is not in the queue.");
                 }
+                waiting.Remove(request);
                 if (running.TryGetValue(request, out cancel))
                 {
                     running.Remove(request);
