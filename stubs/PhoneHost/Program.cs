@@ -114,7 +114,7 @@ namespace PhoneHost
                 case "toast":
                     string[] t = rest.Split('|');
                     int got = phone.Toast(t[0], t.Length > 1 ? t[1] : null, t.Length > 2 ? t[2] : null);
-                    return "toast delivered to " + got + " open channel(s)";
+                    return got == 0 ? "no push channel is open (push is off): the toast reaches nobody" : "toast delivered to " + got + " open channel(s)";
                 case "net": phone.Net(Name(w)); break;
                 case "wait": phone.Wait(double.Parse(Name(w), CultureInfo.InvariantCulture)); break;
                 case "tiles":

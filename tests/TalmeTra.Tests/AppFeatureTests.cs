@@ -69,7 +69,9 @@ namespace TalmeTra.Tests
 
             phone.Go("/Views/SettingsPage.xaml");
             phone.Check("AllowPushCheckBox", false);
+            int shown = phone.Shown.Count;
             Assert.Equal(0, phone.Toast("t", "m", "ptype=1"));
+            Assert.Equal(shown, phone.Shown.Count);   // no channel: nothing reaches the phone
             Assert.False(VideoViewModel.Instance().AllowPush);
             Assert.Equal(feedback + 1, Records("push feedback"));
         }

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Net;
 using System.Windows;
-using PhoneStub;
 
 namespace Microsoft.Phone.Notification
 {
@@ -176,8 +175,7 @@ namespace Microsoft.Phone.Notification
         /// <summary>
         /// Host: a push toast arrives (wp:Text1, wp:Text2, wp:Param). Each open channel raises
         /// ShellToastNotificationReceived on the UI thread. Returns how many channels got it; with
-        /// none, the shell shows the toast itself (recorded on the screen), and a tap on it would
-        /// launch the app's start page with Param as its query.
+        /// none, the toast reaches nobody and nothing is shown.
         /// </summary>
         public static int DeliverToast(string text1, string text2, string param)
         {
@@ -210,10 +208,6 @@ namespace Microsoft.Phone.Notification
                         handler(target, new NotificationEventArgs(collection));
                     }
                 });
-            }
-            if (open.Count == 0)
-            {
-                Screen.Show("Push toast (shell): " + text1 + " — " + text2 + (string.IsNullOrEmpty(param) ? string.Empty : " [" + param + "]"));
             }
             return open.Count;
         }
