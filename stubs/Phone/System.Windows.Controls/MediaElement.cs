@@ -12,6 +12,8 @@ namespace System.Windows.Controls
     public sealed class MediaElement : FrameworkElement
     {
         static readonly TimeSpan StreamLength = TimeSpan.FromMinutes(10);
+        public static readonly DependencyProperty IsMutedProperty =
+            DependencyProperty.Register("IsMuted", typeof(bool), typeof(MediaElement), new PropertyMetadata(false));
 
         MediaElementState state = MediaElementState.Closed;
         TimeSpan position;
@@ -39,7 +41,12 @@ namespace System.Windows.Controls
         public bool CanPause { get; private set; }
         public double BufferingProgress { get; private set; }
         public double DownloadProgress { get; private set; }
-        public bool IsMuted { get; set; }
+        public bool IsMuted
+        {
+            get { return (bool)GetValue(IsMutedProperty); }
+            set { SetValue(IsMutedProperty, value); }
+        }
+
         public double Volume { get; set; }
         public bool AutoPlay { get; set; }
         public Stretch Stretch { get; set; }

@@ -59,6 +59,7 @@ namespace System.Windows.Data
         readonly string property;
         readonly FrameworkElement context;
         readonly List<INotifyPropertyChanged> watched = new List<INotifyPropertyChanged>();
+        readonly List<DependencyObject> watchedElements = new List<DependencyObject>();
         object leaf;
         PropertyInfo leafProperty;
         bool updating;
@@ -135,6 +136,11 @@ namespace System.Windows.Data
                 n.PropertyChanged -= SourceChanged;
             }
             watched.Clear();
+            foreach (DependencyObject d in watchedElements)
+            {
+                d.Watchers -= ElementChanged;
+            }
+            watchedElements.Clear();
         }
 
         void SourceChanged(object sender, PropertyChangedEventArgs e)
@@ -282,6 +288,16 @@ namespace System.Windows.Data
                 n.PropertyChanged += SourceChanged;
                 watched.Add(n);
             }
+            else if (source is DependencyObject)
+            {
+                ((DependencyObject)source).Watchers += ElementChanged;
+                watchedElements.Add((DependencyObject)source);
+            }
+        }
+
+        void ElementChanged(DependencyProperty dp)
+        {
+            SourceChanged(null, null);
         }
 
         /// <summary>The target property changed: a TwoWay binding writes the value back to its source.</summary>

@@ -124,6 +124,8 @@ namespace System.Windows
     {
         readonly Dictionary<DependencyProperty, object> values = new Dictionary<DependencyProperty, object>();
         internal Dictionary<string, BindingExpression> Bindings;
+        /// <summary>Raised after a property changed: bindings that read this object (ElementName) listen.</summary>
+        internal event Action<DependencyProperty> Watchers;
 
         public Dispatcher Dispatcher
         {
@@ -191,6 +193,10 @@ namespace System.Windows
             if (Bindings != null && Bindings.TryGetValue(dp.Name, out binding))
             {
                 binding.TargetChanged(value);
+            }
+            if (Watchers != null)
+            {
+                Watchers(dp);
             }
         }
 
