@@ -367,7 +367,8 @@ namespace PhoneStub
                         }
                         continue;
                     }
-                    if (a.Name.Namespace != XNamespace.None && Ignored(a.Name.Namespace))
+                    // a template binding passes on the templated control's value, which the stand-in's controls keep themselves
+                    if ((a.Name.Namespace != XNamespace.None && Ignored(a.Name.Namespace)) || a.Value.StartsWith("{TemplateBinding"))
                     {
                         continue;
                     }

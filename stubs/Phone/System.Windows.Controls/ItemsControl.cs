@@ -448,14 +448,18 @@ namespace System.Windows.Controls
     public sealed class ScrollViewer : ContentControl
     {
         readonly Grid root = new Grid();
-        readonly VisualStateGroup scrollStates = new VisualStateGroup("ScrollStates", "NotScrolling", "Scrolling");
-        readonly VisualStateGroup compression = new VisualStateGroup("VerticalCompression", "NoVerticalCompression", "CompressionTop", "CompressionBottom");
 
+        /// <summary>The state groups are those the app's ScrollViewer style declares in its template, else the phone's own ScrollStates.</summary>
         public ScrollViewer()
         {
             IList groups = VisualStateManager.GetVisualStateGroups(root);
-            groups.Add(scrollStates);
-            groups.Add(compression);
+            Style style = Application.Current == null ? null : Application.Current.Resources[typeof(ScrollViewer)] as Style;
+            Setter template = style == null ? null : style.Setters.Find(s => s is Setter && "Template".Equals(((Setter)s).Property)) as Setter;
+            FrameworkElement styled = template == null ? null : ((ControlTemplate)template.Value).Build(null, false);
+            foreach (object group in styled == null ? new object[] { new VisualStateGroup("ScrollStates", "NotScrolling", "Scrolling") } : VisualStateManager.GetVisualStateGroups(styled))
+            {
+                groups.Add(group);
+            }
             root.Children.Add(new ScrollBar());
             Adopt(root);
         }
@@ -473,13 +477,13 @@ namespace System.Windows.Controls
         {
         }
 
-        /// <summary>Host: scrolled to the end and pulled past it (the states the app's paging code listens for).</summary>
+        /// <summary>Host: scrolled to the end and pulled past it (the states the app's paging code listens for, where the template has them).</summary>
         public void RaiseScrolledToEnd()
         {
-            scrollStates.GoTo("Scrolling");
-            compression.GoTo("CompressionBottom");
-            compression.GoTo("NoVerticalCompression");
-            scrollStates.GoTo("NotScrolling");
+            foreach (string state in new[] { "Scrolling", "CompressionBottom", "NoVerticalCompression", "NotScrolling" })
+            {
+                VisualStateManager.GoToState(this, state, true);
+            }
         }
 
         internal override IEnumerable<DependencyObject> LogicalChildren
@@ -503,6 +507,11 @@ namespace System.Windows.Controls
             }
             base.OnPropertyChanged(e);
         }
+    }
+
+    /// <summary>The place of a ScrollViewer's content in its template.</summary>
+    public sealed class ScrollContentPresenter : FrameworkElement
+    {
     }
 
     public enum ScrollBarVisibility
