@@ -17,7 +17,9 @@ namespace Microsoft.Phone.Controls
         readonly Entries list;
         readonly List<INotifyCollectionChanged> watched = new List<INotifyCollectionChanged>();
         object selectedItem;
+        DataTemplate itemTemplate;
         GroupView groupView;
+        PhoneApplicationPage page;
 
         public LongListSelector()
         {
@@ -31,7 +33,16 @@ namespace Microsoft.Phone.Controls
             set { SetValue(ItemsSourceProperty, value); }
         }
 
-        public DataTemplate ItemTemplate { get; set; }
+        public DataTemplate ItemTemplate
+        {
+            get { return itemTemplate; }
+            set
+            {
+                itemTemplate = value;
+                Rebuild();
+            }
+        }
+
         public DataTemplate GroupHeaderTemplate { get; set; }
         public DataTemplate GroupFooterTemplate { get; set; }
         public DataTemplate GroupItemTemplate { get; set; }
@@ -94,6 +105,15 @@ namespace Microsoft.Phone.Controls
             groupView.ItemTemplate = GroupItemTemplate;
             groupView.ItemsSource = ItemsSource;
             Adopt(groupView);
+            // The open group view takes the page's Back key: Back closes it (as a pick of no group) and the page stays.
+            for (FrameworkElement p = this; p != null && page == null; p = p.Parent as FrameworkElement)
+            {
+                page = p as PhoneApplicationPage;
+            }
+            if (page != null)
+            {
+                page.BackKeyPress += CloseOnBack;
+            }
             if (GroupViewOpened != null)
             {
                 GroupViewOpened(this, new GroupViewOpenedEventArgs(groupView));
@@ -107,6 +127,17 @@ namespace Microsoft.Phone.Controls
                 Disown(groupView);
                 groupView = null;
             }
+            if (page != null)
+            {
+                page.BackKeyPress -= CloseOnBack;
+                page = null;
+            }
+        }
+
+        void CloseOnBack(object sender, CancelEventArgs e)
+        {
+            e.Cancel = true;
+            GroupPicked(null);
         }
 
         void GroupPicked(object group)
