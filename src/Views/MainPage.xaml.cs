@@ -28,6 +28,13 @@ namespace TalmeTra.Views
         {
             InitializeComponent();
             this.DataContext = VideoViewModel.Instance();
+            // 0 表示列表，其他表示海报: the topic list follows ShowMode, whose change raises "Topics".
+            PropertyChangedEventHandler showMode = (sender, e) =>
+            {
+                if (e.PropertyName == "Topics") TopicSelector.ItemTemplate = (DataTemplate)Resources[VideoViewModel.Instance().ShowMode == 0 ? "TopicListTemplate" : "TopicPosterTemplate"];
+            };
+            VideoViewModel.Instance().PropertyChanged += showMode;
+            showMode(this, new PropertyChangedEventArgs("Topics"));
         }
 
         /// <summary>
