@@ -219,6 +219,9 @@ namespace PhoneHost
         {
             FrameworkElement fe = root as FrameworkElement;
             if (fe != null && fe.Name == name) return fe;
+            Pivot pivot = root as Pivot;   // of a pivot, only the selected item is on the screen
+            DependencyObject shown = pivot == null ? null : pivot.ItemContainerGenerator.ContainerFromIndex(pivot.SelectedIndex);
+            if (pivot != null) return shown == null ? null : Search(shown, name);
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(root); i++)
             {
                 FrameworkElement found = Search(VisualTreeHelper.GetChild(root, i), name);
@@ -346,13 +349,14 @@ namespace PhoneHost
             else throw new ArgumentException(name + " is a " + e.GetType().Name + ", not a check box");
         }
 
-        /// <summary>Selects index i of a pivot, list or selector (a LoopingSelector moves i steps, negative = back).</summary>
+        /// <summary>Selects index i of a pivot, list or selector (a LoopingSelector moves i steps, negative = back); drags a slider to i.</summary>
         public void Select(string name, int index)
         {
             FrameworkElement e = Find<FrameworkElement>(name);
             Enabled(e, name);
             if (e is Pivot) Do(delegate { ((Pivot)e).SelectedIndex = index; });
             else if (e is Selector) Do(delegate { ((Selector)e).SelectedIndex = index; });
+            else if (e is Slider) { Do(delegate { e.RaiseMouse(true); }); Do(delegate { ((Slider)e).Value = index; }); Do(delegate { e.RaiseMouse(false); }); }   // a drag: press, move, let go
             else if (e is MultiselectList) Check(name, true, index);
             else if (e is LongListSelector) { FrameworkElement c = Container(name, index); Do(delegate { if (c.DataContext is IEnumerable && !(c.DataContext is string)) ((LongListSelector)e).OpenGroupView(); else ((LongListSelector)e).SelectedItem = c.DataContext; }); }   // selecting a group header opens the group view
             else if (e is LoopingSelector)
@@ -551,7 +555,7 @@ namespace PhoneHost
             RangeBase range = e as RangeBase;
             if (range != null) parts.Add(e is ProgressBar && ((ProgressBar)e).IsIndeterminate ? "(busy)" : "value=" + range.Value.ToString("0.##", CultureInfo.InvariantCulture) + "/" + range.Maximum.ToString("0.##", CultureInfo.InvariantCulture));
             MediaElement media = e as MediaElement;
-            if (media != null) parts.Add(media.CurrentState + " " + media.Position.ToString(@"h\:mm\:ss") + " of " + (media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan.ToString(@"h\:mm\:ss") : "?") + (media.Source != null ? " " + media.Source : ""));
+            if (media != null) parts.Add(media.CurrentState + " " + media.Position.ToString(@"h\:mm\:ss") + " of " + (media.NaturalDuration.HasTimeSpan ? media.NaturalDuration.TimeSpan.ToString(@"h\:mm\:ss") : "?") + (media.Source != null ? " " + media.Source : "") + (media.IsMuted ? " muted" : "") + " " + media.Stretch);
             if (e is WebBrowser && ((WebBrowser)e).Source != null) parts.Add(((WebBrowser)e).Source.ToString());
             if (e is LoopingSelector && ((LoopingSelector)e).DataSource != null) parts.Add("selected=" + Quote(((LoopingSelector)e).DataSource.SelectedItem));
             if (e is Popup) parts.Add("(open)");

@@ -15,7 +15,7 @@ namespace PhoneHost
   hold NAME [i]        tap and hold (opens a context menu)      menu i      click item i of the open context menu
   type NAME TEXT       type into a text or password box         enter NAME  press Enter in a box
   check NAME [i] | uncheck NAME [i]   a check box (i: an item of a multiselect list)
-  select NAME i        pivot, list or selector (looping selector: i steps)
+  select NAME i        pivot, list or selector (looping selector: i steps); a slider: drags it to i
   end NAME             scroll a list to its end (loads the next page)
   bar i | barmenu i    app-bar button i / menu item i          back        the Back key
   ok | cancel          answer the NEXT message box (boxes take their answer when shown; unanswered = OK)

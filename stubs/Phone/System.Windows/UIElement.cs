@@ -114,6 +114,16 @@ namespace System.Windows
             }
         }
 
+        /// <summary>Host: a finger comes onto the element (MouseEnter) or leaves it (MouseLeave).</summary>
+        public void RaiseMouse(bool enter)
+        {
+            MouseEventHandler handler = enter ? MouseEnter : MouseLeave;
+            if (handler != null)
+            {
+                handler(this, new MouseEventArgs());
+            }
+        }
+
         /// <summary>Host: the element gets the focus (GotFocus), as a tap into it does.</summary>
         public void RaiseGotFocus()
         {
