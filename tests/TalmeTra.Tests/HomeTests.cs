@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using Microsoft.Phone.Controls;
 using PhoneHost;
 using TalmeTra.Model;
@@ -153,18 +154,26 @@ namespace TalmeTra.Tests
             Assert.Equal(Visibility.Collapsed, Footer(list, small).Visibility);
             Assert.Equal(Visibility.Visible, Footer(list, big).Visibility);
             Assert.DoesNotContain("百问百答", phone.ScreenText());
+            Assert.Contains("查看更多", phone.ScreenText());
 
             phone.Tap("TopicSelector", Row(list, big, true));
             Assert.Equal(9, big.Count);
             Assert.Equal("unfold", Footer(list, big).Tag);
             Assert.Contains("百问百答", phone.ScreenText());
+            Assert.Contains("收起", phone.ScreenText());
             phone.Tap("TopicSelector", Row(list, big, true));
             Assert.Equal(Constant.LIMIT_TOPIC_ITEM_ITEMLIST_COUNT, big.Count);
+            Assert.Contains("查看更多", phone.ScreenText());
 
             // the jump list: selecting a header opens it, picking a group closes it
             phone.Select("TopicSelector", Row(list, small, false));
             Assert.Same(big, phone.Container("TopicSelector", 3).DataContext);
             phone.Tap("TopicSelector", 1);
+            Assert.Contains("迷雾公寓", phone.ScreenText());
+            // Back with the jump list open closes it and the app stays
+            phone.Select("TopicSelector", Row(list, small, false));
+            phone.Back();
+            Assert.False(phone.IsClosed);
             Assert.Contains("迷雾公寓", phone.ScreenText());
 
             Topic<Episode> third = Vm.Topics[2];
@@ -174,6 +183,31 @@ namespace TalmeTra.Tests
             Assert.Contains(third.name + "*", phone.ScreenText());
             Assert.Contains(third[0].subjectTitle, phone.ScreenText());
             phone.Back();
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void TopicsShowAsPostersWhileSettingsChooseThem()
+        {
+            phone.Go(Phone.StartPage);
+            phone.Select("mainPagePivot", 1);
+            phone.BarMenu(0);
+            try
+            {
+                phone.Select("ShowModeListBox", 1);
+                phone.Back();
+                Image poster = phone.Find<Image>("PosterImage");
+                Assert.Equal(new VerticalBigImageConverter().Convert(poster.DataContext, null, null, null), ((BitmapImage)poster.Source).UriSource.OriginalString);
+                phone.BarMenu(0);
+                phone.Select("ShowModeListBox", 0);
+                phone.Back();
+                Assert.Null(phone.Find("PosterImage"));
+                Assert.Contains(Vm.Topics[0][0].subjectTitle, phone.ScreenText());
+            }
+            finally
+            {
+                phone.Do(() => Vm.ShowMode = 0);
+            }
             Assert.Empty(phone.Errors);
         }
 
