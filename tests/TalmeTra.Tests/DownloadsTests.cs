@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Windows;
 using Microsoft.Phone.BackgroundTransfer;
 using Microsoft.Phone.Shell;
 using PhoneHost;
@@ -131,12 +132,13 @@ namespace TalmeTra.Tests
                 {
                     OfflineVideo item = o;
                     waiting++;
-                    item.PropertyChanged += (s, e) =>
+                    // posted, so that the change notices the adds queued are not taken for a start
+                    Deployment.Current.Dispatcher.BeginInvoke(() => item.PropertyChanged += (s, e) =>
                     {
                         if (e.PropertyName != "DownloadState" || item.DownloadState == VideoDownloadState.VideoDownloadWaiting || started.Contains(item.PlayId)) return;
                         started.Add(item.PlayId);
                         most = Math.Max(most, BackgroundTransferService.Requests.Count());
-                    };
+                    });
                 }
                 Vm.AdjustWaitingItemIndex(Vm.DownloadingOfflineVideos[3], 0);
                 // the app starting again with these transfers still running
