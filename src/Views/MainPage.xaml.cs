@@ -28,13 +28,12 @@ namespace TalmeTra.Views
         {
             InitializeComponent();
             this.DataContext = VideoViewModel.Instance();
-            // 0 表示列表，其他表示海报: the topic list follows ShowMode, whose change raises "Topics".
-            PropertyChangedEventHandler showMode = (sender, e) =>
-            {
-                if (e.PropertyName == "Topics") TopicSelector.ItemTemplate = (DataTemplate)Resources[VideoViewModel.Instance().ShowMode == 0 ? "TopicListTemplate" : "TopicPosterTemplate"];
-            };
-            VideoViewModel.Instance().PropertyChanged += showMode;
-            showMode(this, new PropertyChangedEventArgs("Topics"));
+        }
+
+        // 0 表示列表，其他表示海报: the topic list follows ShowMode, whose change raises "Topics".
+        private void ShowModeChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Topics") TopicSelector.ItemTemplate = (DataTemplate)Resources[VideoViewModel.Instance().ShowMode == 0 ? "TopicListTemplate" : "TopicPosterTemplate"];
         }
 
         /// <summary>
@@ -139,6 +138,9 @@ namespace TalmeTra.Views
             // This subscribes on every arrival. The matching unsubscribe in OnNavigatedFrom keeps
             // a single handler attached.
             this.EpisodeRankList.GettingMoreEvent += VideoViewModel.Instance().GetEpisodeRankList;
+            // ShowMode is changed on SettingsPage, while this page is away: it is read again on each arrival.
+            VideoViewModel.Instance().PropertyChanged += ShowModeChanged;
+            ShowModeChanged(this, new PropertyChangedEventArgs("Topics"));
 
             // History and favorites are reloaded on each arrival, so changes made on other pages
             // show up when the user returns.
@@ -180,6 +182,7 @@ namespace TalmeTra.Views
                 State["selectedIndex"] = mainPagePivot.SelectedIndex;
             }
             this.EpisodeRankList.GettingMoreEvent -= VideoViewModel.Instance().GetEpisodeRankList;
+            VideoViewModel.Instance().PropertyChanged -= ShowModeChanged;
         }
 
         private void CategoryGridItemButton_Tap(object sender, System.Windows.Input.GestureEventArgs e)

@@ -42,7 +42,7 @@ namespace Microsoft.Phone.BackgroundTransfer
                 lock (requests)
                 {
                     ready = waiting.FindAll(CanGo);
-                    waiting.RemoveAll(CanGo);
+                    waiting.RemoveAll(ready.Contains);
                 }
                 ready.ForEach(Start);
             };

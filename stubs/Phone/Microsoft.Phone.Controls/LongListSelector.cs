@@ -38,6 +38,7 @@ namespace Microsoft.Phone.Controls
             get { return itemTemplate; }
             set
             {
+                if (itemTemplate == value) return;   // as a dependency property: no change, no redraw
                 itemTemplate = value;
                 Rebuild();
             }

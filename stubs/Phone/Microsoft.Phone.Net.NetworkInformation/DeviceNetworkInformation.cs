@@ -16,8 +16,9 @@ namespace Microsoft.Phone.Net.NetworkInformation
     {
         static readonly object gate = new object();
         static readonly string Radios = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Radios.txt");
-        static bool wiFi = !File.Exists(Radios) || File.ReadAllText(Radios).Contains("wifi");
-        static bool cellular = !File.Exists(Radios) || File.ReadAllText(Radios).Contains("cell");
+        static readonly string saved = File.Exists(Radios) ? File.ReadAllText(Radios) : "wifi cell";
+        static bool wiFi = saved.Contains("wifi");
+        static bool cellular = saved.Contains("cell");
 
         public static bool IsWiFiEnabled
         {
