@@ -111,7 +111,8 @@ namespace TalmeTra.Utility
                 myDeviceID = (byte[])uniqueId;
             }
 
-            return Convert.ToBase64String(myDeviceID);
+            // Without the property (the capability not granted) the id is empty.
+            return Convert.ToBase64String(myDeviceID ?? new byte[0]);
         }
 
         #region Isolated Storage
@@ -201,11 +202,13 @@ namespace TalmeTra.Utility
                 if (mydomain.FileExists(fileName))
                     return;
 
-                IsolatedStorageFileStream destFile = mydomain.CreateFile(fileName);
-                WriteableBitmap wb = new WriteableBitmap(resource);
-                // Saves as JPEG with orientation 0 and quality 100.
-                wb.SaveJpeg(destFile, wb.PixelWidth, wb.PixelHeight, 0, 100);
-                destFile.Close();
+                using (IsolatedStorageFileStream destFile = mydomain.CreateFile(fileName))
+                {
+                    WriteableBitmap wb = new WriteableBitmap(resource);
+                    // Saves as JPEG with orientation 0 and quality 100.
+                    wb.SaveJpeg(destFile, wb.PixelWidth, wb.PixelHeight, 0, 100);
+                    destFile.Close();
+                }
             }
         }
         #endregion
@@ -223,8 +226,9 @@ namespace TalmeTra.Utility
             {
                 return storedImage;
             }
-            int index = imageUri.LastIndexOf('/');
-            string fileName = imageUri.Substring(index + 1);
+            string localPath = new Uri(imageUri, UriKind.Absolute).LocalPath;
+            int index = localPath.LastIndexOf('/');
+            string fileName = localPath.Substring(index + 1);
             if (ISFileExists(fileName))
             {
                 storedImage = new BitmapImage();

@@ -31,9 +31,8 @@ namespace TalmeTra.Utility
 
             long rate = 0;
 
-            // The loop stops before the last entry, so the "个" group is never appended and values
-            // below 10 give an empty string.
-            int len = chnNum.Length - 1;
+            // The loop runs through the "个" group, so values below 10 give e.g. "5个".
+            int len = chnNum.Length;
             int konglen = 0;
             for ( int i = 0; i < len; ++i )
             {

@@ -45,9 +45,9 @@ namespace TalmeTra.ViewModel
                 {
                     _serverFlagInfo = new ServerFlagInfo();
                     _serverFlagInfo.now = DateTime.Now;
+                    _serverFlagInfo.uid = AppSetting.Uid; 
                     // This returns at once; the request completes on its own later.
                     GetServerFlagInfo();
-                    _serverFlagInfo.uid = AppSetting.Uid; 
                 }
                 return _serverFlagInfo;
             }
@@ -205,11 +205,11 @@ namespace TalmeTra.ViewModel
             
             HttpArgs cartoonArgs = new HttpArgs();
             cartoonArgs[ "poid" ] = "1";
-            cartoonArgs[ "plat " ] = Constant.PLATFORM;
+            cartoonArgs[ "plat" ] = Constant.PLATFORM;
             cartoonArgs[ "osver"] = AppSetting.AppVersion;
-            cartoonArgs[ "opartner " ] = AppSetting.Partner;
+            cartoonArgs[ "opartner" ] = AppSetting.Partner;
             cartoonArgs[ "sver" ] = Constant.VERSION;
-            cartoonArgs[ "partner " ] = Constant.PARTNER;
+            cartoonArgs[ "partner" ] = Constant.PARTNER;
 
             // Fire-and-forget: both handlers discard the result, so a failed version upload is
             // never retried.

@@ -293,7 +293,7 @@ namespace TalmeTra.ViewModel
                                 VideoViewModel.Instance().UpdateHomeViewItemTitle(Constant.ID_USER, tempUser.nickName);
                                 VideoViewModel.Instance().GetHistoryVideos(true, null);
                             }
-                            else if (tempUser.status == 3)
+                            else
                             {
                                 if (onLoginComplete != null)
                                 {

@@ -389,76 +389,83 @@ namespace TalmeTra.ViewModel
                                         {
                                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                                                                           {
-                                                                                              // result
-                                                                                              ObservableCollection<Episode> episodesInTopic = CommonUtility.DeserializeFromJsonString<ObservableCollection<Episode>>(result1);
-
-                                                                                              foreach (var episode in episodesInTopic)
+                                                                                              try
                                                                                               {
-                                                                                                  interTopic.Add(episode);
-                                                                                              }
+                                                                                                  // result
+                                                                                                  ObservableCollection<Episode> episodesInTopic = CommonUtility.DeserializeFromJsonString<ObservableCollection<Episode>>(result1);
 
-                                                                                              // 如果所有的topic的所有信息都拿到了才清除cache，并设置topics为拿到的内容
-                                                                                              bool allHaveData = true;
-                                                                                              foreach (var everyTopic in topics)
-                                                                                              {
-                                                                                                  if (everyTopic.Count <= 0)
+                                                                                                  foreach (var episode in episodesInTopic)
                                                                                                   {
-                                                                                                      allHaveData = false;
-                                                                                                      break;
+                                                                                                      interTopic.Add(episode);
                                                                                                   }
-                                                                                              }
 
-                                                                                              if (allHaveData)
-                                                                                              {
-                                                                                                  if (topics != null && topics.Count() > 0)
+                                                                                                  // 如果所有的topic的所有信息都拿到了才清除cache，并设置topics为拿到的内容
+                                                                                                  bool allHaveData = true;
+                                                                                                  foreach (var everyTopic in topics)
                                                                                                   {
-                                                                                                      _cacheTopics = topics;
-
-                                                                                                      _topics.Clear();
-
-                                                                                                      foreach (var cacheTopic in _cacheTopics)
+                                                                                                      if (everyTopic.Count <= 0)
                                                                                                       {
-                                                                                                          Topic<Episode> aTopic = new Topic<Episode>();
-                                                                                                          aTopic.id = cacheTopic.id;
-                                                                                                          aTopic.name = cacheTopic.name;
-                                                                                                          aTopic.url = cacheTopic.url;
+                                                                                                          allHaveData = false;
+                                                                                                          break;
+                                                                                                      }
+                                                                                                  }
 
-                                                                                                          for (int i = 0;
-                                                                                                               i < Constant.LIMIT_TOPIC_ITEM_ITEMLIST_COUNT && i < cacheTopic.Count;
-                                                                                                               i++)
+                                                                                                  if (allHaveData)
+                                                                                                  {
+                                                                                                      if (topics != null && topics.Count() > 0)
+                                                                                                      {
+                                                                                                          _cacheTopics = topics;
+
+                                                                                                          _topics.Clear();
+
+                                                                                                          foreach (var cacheTopic in _cacheTopics)
                                                                                                           {
-                                                                                                              aTopic.Add(cacheTopic[i]);
+                                                                                                              Topic<Episode> aTopic = new Topic<Episode>();
+                                                                                                              aTopic.id = cacheTopic.id;
+                                                                                                              aTopic.name = cacheTopic.name;
+                                                                                                              aTopic.url = cacheTopic.url;
+
+                                                                                                              for (int i = 0;
+                                                                                                                   i < Constant.LIMIT_TOPIC_ITEM_ITEMLIST_COUNT && i < cacheTopic.Count;
+                                                                                                                   i++)
+                                                                                                              {
+                                                                                                                  aTopic.Add(cacheTopic[i]);
+                                                                                                              }
+
+                                                                                                              _topics.Add(aTopic);
                                                                                                           }
 
-                                                                                                          _topics.Add(aTopic);
-                                                                                                      }
+                                                                                                          NotifyPropertyChanged("Topics");
 
-                                                                                                      NotifyPropertyChanged("Topics");
-
-                                                                                                      DataBase.Table<Topic<Episode>>
-                                                                                                          tableTopic =
-                                                                                                              VideoDatabaseService
-                                                                                                                  .Instance
-                                                                                                                  ()
-                                                                                                                  .
-                                                                                                                  DataBase
-                                                                                                                  .Table
-                                                                                                                  <
-                                                                                                                  Topic
+                                                                                                          DataBase.Table<Topic<Episode>>
+                                                                                                              tableTopic =
+                                                                                                                  VideoDatabaseService
+                                                                                                                      .Instance
+                                                                                                                      ()
+                                                                                                                      .
+                                                                                                                      DataBase
+                                                                                                                      .Table
                                                                                                                       <
-                                                                                                                      Episode>>
-                                                                                                                  (Constant
-                                                                                                                       .
-                                                                                                                       TABELNAME_TOPIC);
-                                                                                                      tableTopic.
-                                                                                                          ClearAll();
-                                                                                                      tableTopic.
-                                                                                                          AddRange(
-                                                                                                              _cacheTopics);
-                                                                                                      tableTopic.Save();
+                                                                                                                      Topic
+                                                                                                                          <
+                                                                                                                          Episode>>
+                                                                                                                      (Constant
+                                                                                                                           .
+                                                                                                                           TABELNAME_TOPIC);
+                                                                                                          tableTopic.
+                                                                                                              ClearAll();
+                                                                                                          tableTopic.
+                                                                                                              AddRange(
+                                                                                                                  _cacheTopics);
+                                                                                                          tableTopic.Save();
+                                                                                                      }
                                                                                                   }
-                                                                                              }
 
+                                                                                              }
+                                                                                              catch (Exception)
+                                                                                              {
+                                                                                                  // A malformed or empty answer leaves this topic empty, so the cached topics stay.
+                                                                                              }
                                                                                           });
                                         }
                                         ,null,
@@ -1232,7 +1239,7 @@ namespace TalmeTra.ViewModel
                     }
                     catch (Exception)
                     {
-                        gettingChannelScores = false;
+                        gettingNewsChannelNewests = false;
                         if (onGetChannelNewestsComplete != null)
                         {
                             onGetChannelNewestsComplete("failure");
@@ -1321,7 +1328,7 @@ namespace TalmeTra.ViewModel
                     }
                     catch (Exception)
                     {
-                        gettingChannelScores = false;
+                        gettingNewsChannelHotests = false;
                         if (onGetChannelHotestsComplete != null)
                         {
                             onGetChannelHotestsComplete("failure");
@@ -1413,7 +1420,7 @@ namespace TalmeTra.ViewModel
                     }
                     catch (Exception)
                     {
-                        gettingChannelScores = false;
+                        gettingNewsChannelScores = false;
                         if (onGetChannelScoresComplete != null)
                         {
                             onGetChannelScoresComplete("failure");
@@ -2244,7 +2251,7 @@ namespace TalmeTra.ViewModel
 
             OfflineVideo offlineVideo = OfflineVideo.CreateOfflineVideoWith(newVideo);
 
-            _downloadingOfflineVideos.Add(offlineVideo);
+            DownloadingOfflineVideos.Add(offlineVideo);
 
             VideoDatabaseService.Instance().DataBase.Table<OfflineVideo>(Constant.TABELNAME_OFFLINEVIDEOINFO).Add(
                 offlineVideo);
@@ -2255,7 +2262,7 @@ namespace TalmeTra.ViewModel
 
             NotifyPropertyChanged("DownloadingOfflineVideos");
 
-            UpdateHomeViewItemCount(Constant.ID_OFFLINEVIDEO, _downloadedOfflineVideos.Count() + _downloadingOfflineVideos.Count());
+            UpdateHomeViewItemCount(Constant.ID_OFFLINEVIDEO, DownloadedOfflineVideos.Count() + _downloadingOfflineVideos.Count());
         }
 
         // 从下载队列中移除
@@ -2278,12 +2285,12 @@ namespace TalmeTra.ViewModel
 
                 NotifyPropertyChanged("DownloadingOfflineVideos");
 
-                UpdateHomeViewItemCount(Constant.ID_OFFLINEVIDEO, _downloadedOfflineVideos.Count() + _downloadingOfflineVideos.Count());
+                UpdateHomeViewItemCount(Constant.ID_OFFLINEVIDEO, DownloadedOfflineVideos.Count() + _downloadingOfflineVideos.Count());
 
                 return;
             }
 
-            var oneItem = _downloadedOfflineVideos.Where(oneItem1 => oneItem1.PlayId == offlineVideo.PlayId).FirstOrDefault();
+            var oneItem = DownloadedOfflineVideos.Where(oneItem1 => oneItem1.PlayId == offlineVideo.PlayId).FirstOrDefault();
      
             if (oneItem != null)
             {
@@ -2297,7 +2304,7 @@ namespace TalmeTra.ViewModel
 
                 NotifyPropertyChanged("DownloadedOfflineVideos");
 
-                UpdateHomeViewItemCount(Constant.ID_OFFLINEVIDEO, _downloadedOfflineVideos.Count() + _downloadingOfflineVideos.Count());
+                UpdateHomeViewItemCount(Constant.ID_OFFLINEVIDEO, DownloadedOfflineVideos.Count() + _downloadingOfflineVideos.Count());
 
             }
         }
@@ -2425,9 +2432,10 @@ namespace TalmeTra.ViewModel
 
                 string requestId = AddTransferRequest(oneItem);
 
-                oneItem.DownloadState = VideoDownloadState.VideoDownloading;
+                // A request the system refused leaves the video waiting, to be tried again.
+                oneItem.DownloadState = requestId != null ? VideoDownloadState.VideoDownloading : VideoDownloadState.VideoDownloadWaiting;
                 oneItem.TransferStatus = TransferStatus.None;
-                oneItem.RequestId = requestId;
+                oneItem.RequestId = requestId ?? oneItem.RequestId;
 
                 _downloadingOfflineVideos.Insert(foundIndex, oneItem);
 
@@ -2632,10 +2640,12 @@ namespace TalmeTra.ViewModel
             catch (InvalidOperationException exception)
             {
                 MessageBox.Show("Unable to add background transfer request. " + exception.Message);
+                return null;
             }
             catch (Exception)
             {
                 MessageBox.Show("Unable to add background transfer request.");
+                return null;
             }
 
             return transferRequest.RequestId;
@@ -2918,6 +2928,7 @@ namespace TalmeTra.ViewModel
             int count = HistoryVideos.Count();
             if ( count >= Constant.LIMIT_FAVORITE_COUNT )
             {
+                tableHistory.Remove(HistoryVideos[count - 1]);
                 HistoryVideos.RemoveAt(count - 1);
             }
 
@@ -3118,11 +3129,6 @@ namespace TalmeTra.ViewModel
 
             if (!NetworkUtility.GetIsNetworkAvailable()) return;
 
-            if ( firstGet)
-            {
-                _episodeRankList = new ObservableCollection<Episode>();
-            }
-
             isGettingRanklist = true;
 
             BackgroundWorker gettingTopicsWorker = new BackgroundWorker();
@@ -3131,7 +3137,8 @@ namespace TalmeTra.ViewModel
                 HttpArgs httpArgs = new HttpArgs();
                 httpArgs["c"] = "{c}";
                 httpArgs["toptype"] = "1";
-                int p = _episodeRankList.Count() / Constant.SCREEN_COUNT + 1;
+                // The first page replaces the list read from the database when it arrives.
+                int p = firstGet ? 1 : _episodeRankList.Count() / Constant.SCREEN_COUNT + 1;
                 httpArgs["p"] = p.ToString();
                 httpArgs["n"] = Constant.SCREEN_COUNT.ToString();
                 httpArgs["v"] = "4";
@@ -3159,6 +3166,11 @@ namespace TalmeTra.ViewModel
 
                                 if (episodes.Items != null && episodes.Items.Count() > 0)
                                 {
+                                    if ( firstGet)
+                                    {
+                                        _episodeRankList.Clear();
+                                    }
+
                                     foreach (Episode episode in episodes.Items)
                                     {
                                         _episodeRankList.Add(episode);
@@ -4088,8 +4100,8 @@ s           条数
 
                         if (tableCurrentVideo.Count > 100)
                         {
-                            // Remove the last one in database is the table is full
-                            tableCurrentVideo.RemoveAt(tableCurrentVideo.Count - 1);
+                            // Remove the oldest one, the first in the table, if the table is full
+                            tableCurrentVideo.RemoveAt(0);
                         }
 
                         tableCurrentVideo.Save();

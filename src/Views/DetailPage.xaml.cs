@@ -79,8 +79,8 @@ namespace TalmeTra.Views
 
                 // The app itself did not start this navigation, so the page was opened from
                 // outside, such as from a pinned tile. Back then goes to MainPage instead of
-                // leaving the app.
-                _isFromTile = !e.IsNavigationInitiator;
+                // leaving the app. A page restored after tombstoning keeps what it was.
+                _isFromTile = State.ContainsKey("isFromTile") ? (bool)State["isFromTile"] : !e.IsNavigationInitiator;
 
                 InitData();
 
@@ -102,6 +102,7 @@ namespace TalmeTra.Views
             {
                 State["detailPagePivotSelectIndex"] = DetailPagePivot.SelectedIndex;
                 State["currentEpisode"] = VideoViewModel.Instance().CurrentEpisode;
+                State["isFromTile"] = _isFromTile;
             }
         }
 
@@ -496,6 +497,8 @@ namespace TalmeTra.Views
 
                 if (fe != null)
                 {
+                    // Hooked once: Loaded comes again on each return to this page.
+                    (sender as ListBox).Loaded -= VideoListListBox_Loaded;
                     VisualStateGroup vsgs = CommonUtility.FindVisualState(fe, "ScrollStates");
                     if (vsgs != null)
                     {
@@ -604,6 +607,8 @@ namespace TalmeTra.Views
 
                 if (fe != null)
                 {
+                    // Hooked once: Loaded comes again on each return to this page.
+                    (sender as ListBox).Loaded -= RecommendListBox_Loaded;
                     VisualStateGroup vsgs = CommonUtility.FindVisualState(fe, "ScrollStates");
                     if (vsgs != null)
                     {
@@ -665,6 +670,8 @@ namespace TalmeTra.Views
 
                 if (fe != null)
                 {
+                    // Hooked once: Loaded comes again on each return to this page.
+                    (sender as ListBox).Loaded -= WanderfulReviewListBox_Loaded;
                     VisualStateGroup vsgs = CommonUtility.FindVisualState(fe, "ScrollStates");
                     if (vsgs != null)
                     {

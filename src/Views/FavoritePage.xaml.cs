@@ -76,6 +76,7 @@ namespace TalmeTra.Views
                 {
                     c.IsSelected = !c.IsSelected;
                 }
+                PlayImageTapped = false;
                 return;
             }
 
@@ -161,8 +162,9 @@ namespace TalmeTra.Views
             itemDelete.Click += new RoutedEventHandler(ContextMenu_Click);
             ctx.Items.Add(itemDelete);
             // A new menu is built and attached on every hold, replacing any earlier one on this
-            // element.
+            // element. Attached during the hold, it is opened here.
             ContextMenuService.SetContextMenu(element, ctx);            
+            ctx.IsOpen = true;
         }
 
         /// <summary>

@@ -174,8 +174,8 @@ namespace TalmeTra.Views
         }
 
         /// <summary>
-        /// A new menu is attached on every hold. Its item's DataContext is expected to be the held
-        /// row's HistoryVideo, which ContextMenu_Click reads.
+        /// A new menu is attached and opened on every hold. Its item's DataContext is expected to be
+        /// the held row's HistoryVideo, which ContextMenu_Click reads.
         /// </summary>
         private void ListboxItem_Hold(object sender, System.Windows.Input.GestureEventArgs e)
         {
@@ -186,6 +186,7 @@ namespace TalmeTra.Views
             menuItem.Click += new RoutedEventHandler(ContextMenu_Click);
             cm.Items.Add(menuItem);
             ContextMenuService.SetContextMenu(g, cm);
+            cm.IsOpen = true;
         }
 
         private void ContextMenu_Click(object sender, RoutedEventArgs e)

@@ -184,7 +184,7 @@ namespace TalmeTra.Views
             
             // Suggestions only show while the name has no "@". Once a domain is typed or picked,
             // the list is no longer updated.
-            if (NameTextBox.Focus() && !NameTextBox.Text.Contains("@"))
+            if (FocusManager.GetFocusedElement() == NameTextBox && !NameTextBox.Text.Contains("@"))
             {
                 WebSuffixList.Visibility = Visibility.Visible;
                 UserViewModel.Instance().AppendUsernameWebSuffix(NameTextBox.Text);

@@ -599,8 +599,9 @@ namespace TalmeTra.Views
             int topicIndex = VideoViewModel.Instance().Topics.IndexOf(topic);
             ObservableCollection<Topic<Episode>> cacheTopics = VideoViewModel.Instance().CacheTopics;
             // The footer shows only when the cached topic has more items than
-            // LIMIT_TOPIC_ITEM_ITEMLIST_COUNT, meaning there is more to unfold.
-            if (cacheTopics != null && (cacheTopics[topicIndex]).Count > Constant.LIMIT_TOPIC_ITEM_ITEMLIST_COUNT)
+            // LIMIT_TOPIC_ITEM_ITEMLIST_COUNT, meaning there is more to unfold. A footer whose
+            // topic is not (or not yet) in Topics stays hidden.
+            if (cacheTopics != null && topicIndex >= 0 && (cacheTopics[topicIndex]).Count > Constant.LIMIT_TOPIC_ITEM_ITEMLIST_COUNT)
             {
                 grid.Visibility = Visibility.Visible;
                 return;

@@ -315,6 +315,8 @@ namespace TalmeTra.Views
             selectContextMenu.Items.Add(deleteName);
 
             ContextMenuService.SetContextMenu(gridIemInfo, selectContextMenu);
+            // Attached during the hold, the menu is opened here.
+            selectContextMenu.IsOpen = true;
         }
 
         /// <summary>

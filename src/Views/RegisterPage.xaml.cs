@@ -271,7 +271,7 @@ namespace TalmeTra.Views
         private void NameTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             //监控的TextBox在焦点之后才适用
-            if (NameTextBox.Focus() && !NameTextBox.Text.Contains("@"))
+            if (FocusManager.GetFocusedElement() == NameTextBox && !NameTextBox.Text.Contains("@"))
             {
                 WebSuffixList.Visibility = Visibility.Visible;
                 UserViewModel.Instance().AppendUsernameWebSuffix(NameTextBox.Text);

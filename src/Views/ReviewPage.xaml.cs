@@ -170,14 +170,14 @@ namespace TalmeTra.Views
                 if (result == "success")
                 {
                     MessageBox.Show("评论已经提交.", "温馨提示", MessageBoxButton.OK);
+                    //评论框清空: a comment that failed stays in the box
+                    this.ReviewTextBox.Text = "";
                 }
                 else if (result == "failure")
                 {
                     MessageBox.Show("评论失败.", "温馨提示", MessageBoxButton.OK);
                 }
             });
-            //评论框清空
-            this.ReviewTextBox.Text = "";
         }
 
         private static Action<String> fz = null;

@@ -235,12 +235,14 @@ namespace TalmeTra.Views
 
                     if (sGroup != null)
                     {
+                        sGroup.CurrentStateChanging -= group_CurrentStateChanging;   // Loaded comes again on each return: each handler is added once
                         sGroup.CurrentStateChanging += new EventHandler<VisualStateChangedEventArgs>(group_CurrentStateChanging);
                     }
 
                     VisualStateGroup vGroup = CommonUtility.FindVisualState(scrollViewerLayoutElement, "VerticalCompression");
                     if (vGroup != null)
                     {
+                        vGroup.CurrentStateChanging -= vgroup_CurrentStateChanging;
                         vGroup.CurrentStateChanging += new EventHandler<VisualStateChangedEventArgs>(vgroup_CurrentStateChanging);
                     }
                 }

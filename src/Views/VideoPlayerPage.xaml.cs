@@ -40,6 +40,7 @@ namespace TalmeTra.Views
         private int _retryTimeLeft = 3;  // 网络出错时重试次数
         private bool _beginPlaying;//播放器是否已经开始播放
         private string _mobileUrl = string.Empty; //视频文件地址
+        private System.IO.Stream _localStream; // 本地视频的文件流，离开界面时关闭
         private DispatcherTimer _delayTimerForMessageBox = new DispatcherTimer();  // 延时弹出的警告框计时器
         private string _messageBoxText= string.Empty;  // 警告框的显示正文
         private string _messageBoxCaption = string.Empty; // 警告框的标题
@@ -99,7 +100,8 @@ namespace TalmeTra.Views
             if (currentVideo.IsLocal)
             {
                 episodeListGrid.Visibility = Visibility.Collapsed;
-                MediaElement.SetSource(CommonUtility.GetISFileStream(currentVideo.LocalUri));
+                _localStream = CommonUtility.GetISFileStream(currentVideo.LocalUri);
+                MediaElement.SetSource(_localStream);
             }
             else if (NetworkUtility.GetIsNetworkAvailable())
             {
@@ -186,6 +188,12 @@ namespace TalmeTra.Views
             base.OnNavigatedFrom(e);
             _positionTimer.Stop();
             _retryTimer.Stop();
+            _dataTimer.Stop();
+            if (_localStream != null)
+            {
+                _localStream.Dispose();
+                _localStream = null;
+            }
             MediaElementState currentState = MediaElement.CurrentState;
             // 如果不是后退导航就保存状态信息
             if (e.NavigationMode != NavigationMode.Back)
@@ -217,7 +225,11 @@ namespace TalmeTra.Views
                         
                         //正常退出播放界面，记录播放的capcity
                         int currentPosition = (int)MediaElement.Position.TotalSeconds;
-                        VideoViewModel.Instance().CurrentVideo.Position = currentPosition.ToString();
+                        // Opening or closed, the player is at 0: the saved resume point stays.
+                        if (currentState != MediaElementState.Opening && currentState != MediaElementState.Closed)
+                        {
+                            VideoViewModel.Instance().CurrentVideo.Position = currentPosition.ToString();
+                        }
                         //不是播放新闻频道，保持到历史中
                         if (VideoViewModel.Instance().CurrentVideo.ChannelId != Constant.CATEGORY_ID_NEWS)
                         {
@@ -338,7 +350,7 @@ namespace TalmeTra.Views
                     seekTo = tvStart;
                 }
                 MediaElement.Position =  seekTo;
-                this.positionSlider.Value = double.Parse(currentVideo.Position);
+                this.positionSlider.Value = seekTo.TotalSeconds;
                 // The timer saves the position as whole seconds, so a retry resumes there:
                 // reassigning Source reopens the media, and this handler seeks again to
                 // CurrentVideo.Position.
@@ -753,7 +765,9 @@ namespace TalmeTra.Views
             // Playback stops before the new Source is set. _beginPlaying goes false so that a
             // failure while opening the new video shows an error rather than retrying.
             MediaElement.Stop();
-            MediaElement.Source = new Uri(VideoViewModel.Instance().CurrentVideo.MobileUrl);
+            // A retry reloads this video's address.
+            _mobileUrl = VideoViewModel.Instance().CurrentVideo.MobileUrl;
+            MediaElement.Source = new Uri(_mobileUrl);
             playingCanvas.Visibility = Visibility.Collapsed;
             episodeListPopup.IsOpen = false;
             SetControlPanelVisible(false);

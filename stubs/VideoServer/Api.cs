@@ -168,7 +168,7 @@ namespace VideoServer
         // ---------------------------------------------------------------- results
 
         private static IResult Json(object value) { return Raw(JsonSerializer.Serialize(value, json)); }
-        private static IResult Raw(string text) { return Results.Text(text, "application/json; charset=utf-8", new UTF8Encoding(false)); }
+        private static IResult Raw(string text, int? status = null) { return Results.Text(text, "application/json; charset=utf-8", new UTF8Encoding(false), status); }
         private static IResult Csv(IEnumerable<string> labels) { return Results.Text(string.Join(",", labels), "text/plain; charset=utf-8", new UTF8Encoding(false)); }
         private static IResult NotFound() { return Results.NotFound(); }
         private static readonly IResult Ok = Raw("{\"status\":\"1\"}");
@@ -506,10 +506,10 @@ namespace VideoServer
             if (u == null || !Same(u.pwdMd5, Md5(password)))
             {
                 Server.Log("microblog post refused for " + (passport ?? "(no credentials)"));
-                return Raw("{\"code\":401,\"error\":\"auth failed\"}");
+                return Raw("{\"code\":401,\"error\":\"auth failed\"}", 401);
             }
             Match m = Regex.Match(r.Body, "name=\"status\"\r?\n\r?\n(.*?)\r?\n--", RegexOptions.Singleline);
-            if (!m.Success) return Raw("{\"code\":400,\"error\":\"no status\"}");
+            if (!m.Success) return Raw("{\"code\":400,\"error\":\"no status\"}", 400);
             string status = Uri.UnescapeDataString(m.Groups[1].Value.Replace('+', ' '));
             Record("microblog " + u.passport + ": " + status);
             string id;
@@ -570,7 +570,7 @@ namespace VideoServer
                 {
                     if (segment.Length == 0) continue;
                     int eq = segment.IndexOf('=');
-                    string key = Decode(eq >= 0 ? segment.Substring(0, eq) : segment).Trim().TrimStart('?');
+                    string key = Decode(eq >= 0 ? segment.Substring(0, eq) : segment).TrimStart('?');
                     if (key.Length > 0) Args[key] = Decode(eq >= 0 ? segment.Substring(eq + 1) : "");
                 }
             }

@@ -231,7 +231,8 @@ namespace TalmeTra.Tests
             AccordModel.Instance().PlayAccord("0");
             phone.Wait(1);
             Assert.DoesNotContain(phone.Server.Api.Records, r => r.StartsWith("play stat") && System.Text.RegularExpressions.Regex.IsMatch(r, "ontime=0(&|$)"));
-            Assert.Contains(phone.Server.Api.Records, r => r.StartsWith("version report") && r.Contains("sver=" + Constant.VERSION));
+            Assert.Contains(phone.Server.Api.Records, r => r.StartsWith("version report") && r.Contains("sver=" + Constant.VERSION)
+                && r.Contains("&plat=" + Constant.PLATFORM + "&") && r.Contains("&opartner=") && r.Contains("&partner=" + Constant.PARTNER));
         }
 
         [Fact]

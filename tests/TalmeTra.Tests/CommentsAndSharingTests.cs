@@ -123,6 +123,7 @@ namespace TalmeTra.Tests
             phone.Type("ReviewTextBox", "没有这个账号");
             phone.Bar(0);
             Assert.Contains("评论失败", LastBox());
+            Assert.Equal("没有这个账号", phone.Find<TextBox>("ReviewTextBox").Text);
             Assert.Equal(shown, Comments().Items.Count);
             UserViewModel.Instance().CurrentUser = null;
         }
@@ -169,6 +170,10 @@ namespace TalmeTra.Tests
             // The https upload's first TLS handshake can outlast the host's quiet spell.
             for (int i = 0; i < 100 && !phone.Server.Api.Records.Contains("microblog mei@mail.test: " + posted); i++) { Thread.Sleep(50); phone.RunToIdle(); }
             Assert.Contains("microblog mei@mail.test: " + posted, phone.Server.Api.Records);
+            string refused = null;
+            phone.Do(() => Utility.Sns.Sns.UpdateStatusContentToBelrefen("mei@mail.test", "old-password", "深夜", r => refused = r));
+            for (int i = 0; i < 100 && refused == null; i++) { Thread.Sleep(50); phone.RunToIdle(); }
+            Assert.Equal("{\"code\":-1}", refused);
 
             phone.Do(() => { AppSetting.SinaAccessToken = ""; TencentWeiboSDK.OAuthConfigruation.ClearAccessToken(); });
             SignOut();

@@ -176,6 +176,9 @@ namespace TalmeTra.Tests
             Assert.IsType<FavoritePage>(phone.Page);
             string screen = phone.ScreenText();
             Assert.True(screen.IndexOf("青石巷人家") < screen.IndexOf("午夜面包店"));
+            phone.Bar(0);
+            phone.Tap("ItemList", 0, "PlayImage");   // in selection mode: selects the row only
+            phone.Back();
             phone.Tap("ItemList", 1);
             Assert.IsType<DetailPage>(phone.Page);
             Assert.Contains("午夜面包店", phone.ScreenText());

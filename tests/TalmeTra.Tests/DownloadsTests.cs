@@ -74,7 +74,14 @@ namespace TalmeTra.Tests
             Assert.Contains("(no items)", phone.ScreenText());
             phone.Go(Phone.StartPage);
             Assert.Contains("TextBlock \"离线视频\" | TextBlock \"0\"", phone.ScreenText());
+
             Assert.Empty(phone.Errors);
+
+            // the downloaded list removed as a whole, then a new download: it goes in
+            DownloadMode("201");
+            phone.Do(() => { Vm.RemoveAllDownloadList(VideoDownloadType.VideoDownloaded); Vm.AddToDownloadList(Vm.VideoInfos[1]); });
+            Assert.Empty(phone.Errors);
+            Assert.Single(Vm.DownloadedOfflineVideos);
         }
 
         [Fact]
@@ -113,6 +120,13 @@ namespace TalmeTra.Tests
             phone.Tap("VideoListListBox", 0);
             Assert.Contains("离线视频最多只能30个哟", Shown(shown));
             phone.Do(() => Vm.DownloadingOfflineVideos.Clear());
+            ClearDownloads();
+
+            // an address the transfer service refuses: the video waits, it is not shown as downloading
+            shown = phone.Shown.Count;
+            phone.Do(() => Vm.AddToDownloadList(new Video { playId = "29919", videoTitle = "缺页的剧本第9集", mobileUrl = "rtsp://media.video.example/v/29919.3gp" }));
+            Assert.Contains("Unable to add background transfer request", Shown(shown));
+            Assert.Equal(VideoDownloadState.VideoDownloadWaiting, Vm.DownloadingOfflineVideos.Single().DownloadState);
             ClearDownloads();
         }
 

@@ -6,6 +6,8 @@ using System.Windows.Media;
 using Microsoft.Phone.Controls;
 using PhoneHost;
 using TalmeTra.Model;
+using TalmeTra.Service;
+using TalmeTra.Utility;
 using TalmeTra.ViewModel;
 using TalmeTra.Views;
 using Xunit;
@@ -133,6 +135,9 @@ namespace TalmeTra.Tests
             Assert.True(VideoViewModel.Instance().VideoInfos[0].IsCurrentPlaying);
             phone.Tap("episodeListBox", 2);
             Assert.EndsWith("20103.mp4", Player.Source.ToString());
+            phone.Do(() => Player.Source = new Uri("http://media.video.example/v/none.mp4"));   // the stream breaks off
+            phone.Wait(9);   // the retry reloads the episode being played
+            Assert.EndsWith("20103.mp4", Player.Source.ToString());
             phone.Tap("preImage");
             Assert.EndsWith("20102.mp4", Player.Source.ToString());
             Assert.True(VideoViewModel.Instance().VideoInfos[1].IsCurrentPlaying);
@@ -186,6 +191,11 @@ namespace TalmeTra.Tests
         [Fact]
         public void HubLaunchResumesThatVideoAndBackStaysOnTheMainPage()
         {
+            phone.Do(() =>   // the media history already full
+            {
+                var played = VideoDatabaseService.Instance().DataBase.Table<CurrentVideo>(Constant.TABELNAME_MEDIAHISTORY);
+                for (int i = played.Count; i <= 100; i++) played.Add(new CurrentVideo { PlayId = "9" + i, MobileUrl = "http://media.video.example/v/9" + i + ".mp4" });
+            });
             Play("纸船舰队");
             phone.Wait(30);
             phone.Back();

@@ -17,7 +17,8 @@ namespace TalmeTra.Utility.Sns
     {
         /// <summary>
         /// Posts the status as one multipart form field. The callback runs on the UI thread with
-        /// the response text, or with {"code":-1} when the request cannot be started or written.
+        /// the response text, or with {"code":-1} when the request cannot be started or written or
+        /// the server answers with an error status.
         /// </summary>
         public static void UpdateStatusContentToBelrefen(string userLoginName, string userPwd, string statusContent, Action<string> asyncCallback = null)
         {
@@ -69,17 +70,30 @@ namespace TalmeTra.Utility.Sns
                                     HttpWebRequest webRequest = result.AsyncState as HttpWebRequest;
                                     if (webRequest != null)
                                     {
-                                        using (WebResponse response = httpRequest.EndGetResponse(result))
-                                        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                                        try
                                         {
-                                            var feed = reader.ReadToEnd();
-                                            if (asyncCallback != null)
+                                            using (WebResponse response = httpRequest.EndGetResponse(result))
+                                            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
                                             {
-                                                Deployment.Current.Dispatcher.BeginInvoke(() =>
-                                                    {
-                                                        asyncCallback(feed);
-                                                    });
+                                                var feed = reader.ReadToEnd();
+                                                if (asyncCallback != null)
+                                                {
+                                                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                                        {
+                                                            asyncCallback(feed);
+                                                        });
+                                                }
                                             }
+                                        }
+                                        catch (Exception)
+                                        {
+                                            // An error status or a failed connection gets the
+                                            // same -1 code.
+                                            if (asyncCallback != null)
+                                                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                                {
+                                                    asyncCallback("{\"code\":-1}");
+                                                });
                                         }
                                     }
                                 }), httpRequest);

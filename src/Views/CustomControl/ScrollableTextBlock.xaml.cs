@@ -145,8 +145,7 @@ namespace TalmeTra.Views.CustomControl
             {
                 // Width must be set explicitly. Its pixel value is truncated to int.
                 int count = MeasureString(strTemp, (int)Width);
-                // Zero comes back for an empty remainder or when even the first character is wider
-                // than Width.
+                // Zero comes back only for an empty remainder.
                 if (count <= 0)
                 {
                     break;
@@ -169,7 +168,7 @@ namespace TalmeTra.Views.CustomControl
         /// <summary>
         /// Returns how many leading characters fit in desWidth pixels, adding one character at a
         /// time and remeasuring. Example: 12 px characters and width 100 give 8 (96 px), since 9
-        /// would be 108.
+        /// would be 108. A first character wider than desWidth still takes a row of its own.
         /// </summary>
         private int MeasureString(string text, int desWidth)
         {
@@ -189,7 +188,7 @@ namespace TalmeTra.Views.CustomControl
                         break;
                     }
                 }
-                count = sb.Length;
+                count = System.Math.Max(sb.Length, System.Math.Min(1, text.Length));
             }
             else
             {

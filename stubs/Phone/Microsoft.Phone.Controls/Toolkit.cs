@@ -230,7 +230,6 @@ namespace Microsoft.Phone.Controls
             menu.Owner = owner;
             menu.Parent = owner;
             menu.ContextChanged();
-            if (UIElement.Holding == owner) menu.IsOpen = true;
             owner.Hold += delegate
             {
                 if (GetContextMenu(owner) == menu)

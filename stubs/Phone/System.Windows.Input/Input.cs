@@ -102,4 +102,15 @@ namespace System.Windows.Input
     {
         public InputScopeNameValue NameValue { get; set; }
     }
+
+    public static class FocusManager
+    {
+        /// <summary>The control that got the focus last (tapped, typed into, or given Focus()).</summary>
+        internal static object Focused;
+
+        public static object GetFocusedElement()
+        {
+            return Focused;
+        }
+    }
 }

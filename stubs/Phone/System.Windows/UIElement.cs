@@ -82,14 +82,9 @@ namespace System.Windows
             e.OriginalSource = this;
             for (UIElement element = this; element != null && !e.Handled; element = element.LogicalParent)
             {
-                Holding = element;
                 element.OnHold(e);
             }
-            Holding = null;
         }
-
-        /// <summary>The element whose Hold handlers are running (a context menu set there opens at once).</summary>
-        internal static UIElement Holding;
 
         /// <summary>Host: a key pressed and released while this element has the focus (KeyDown and KeyUp bubble up the tree).</summary>
         public void RaiseKey(Key key)
@@ -127,6 +122,10 @@ namespace System.Windows
         /// <summary>Host: the element gets the focus (GotFocus), as a tap into it does.</summary>
         public void RaiseGotFocus()
         {
+            if (this is System.Windows.Controls.Control)
+            {
+                FocusManager.Focused = this;
+            }
             if (GotFocus != null)
             {
                 GotFocus(this, new RoutedEventArgs(this));
@@ -156,9 +155,6 @@ namespace System.Windows
             {
                 Hold(this, e);
             }
-            // a menu the Hold handlers just attached opens on this same hold
-            Microsoft.Phone.Controls.ContextMenu menu = Microsoft.Phone.Controls.ContextMenuService.GetContextMenu(this);
-            if (menu != null && !menu.IsOpen) menu.IsOpen = true;
         }
     }
 }
