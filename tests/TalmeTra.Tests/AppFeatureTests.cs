@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TalmeTra.Tests
 {
-    /// <summary>Tiles, push, settings and the app-level features (jobs 26, 28, 29, 31-38).</summary>
+    /// <summary>Tiles, push, settings and the app-level features.</summary>
     [Collection("app")]
     public class AppFeatureTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TalmeTra.Tests
 {
-    /// <summary>Jobs 6-9: a channel's three lists, its filters, the news channel and the original shows.</summary>
+    /// <summary>A channel's three lists, its filters, the news channel and the original shows.</summary>
     [Collection("app")]
     public class ChannelsTests : IDisposable
     {

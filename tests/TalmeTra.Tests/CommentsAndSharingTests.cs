@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TalmeTra.Tests
 {
-    /// <summary>Jobs 22-25: comments on a title, posting one, sharing to the microblogs, by SMS and by mail.</summary>
+    /// <summary>Comments on a title, posting one, sharing to the microblogs, by SMS and by mail.</summary>
     [Collection("app")]
     public class CommentsAndSharingTests
     {

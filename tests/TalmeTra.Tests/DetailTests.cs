@@ -13,7 +13,7 @@ using Xunit;
 
 namespace TalmeTra.Tests
 {
-    /// <summary>Jobs 11, 12 and 16: the title detail page, a related title in place, favourites.</summary>
+    /// <summary>The title detail page, a related title in place, favourites.</summary>
     [Collection("app")]
     public class DetailTests
     {

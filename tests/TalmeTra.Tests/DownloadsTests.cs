@@ -14,7 +14,7 @@ using Xunit;
 
 namespace TalmeTra.Tests
 {
-    /// <summary>Job 18 (downloads for offline viewing) and job 30 (clear the cache).</summary>
+    /// <summary>Downloads for offline viewing, and clearing the cache.</summary>
     [Collection("app")]
     public class DownloadsTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace TalmeTra.Tests
 {
-    /// <summary>Jobs 13, 14, 15, 17 and 27: play, the player's controls, episodes, play history, the hub.</summary>
+    /// <summary>Play, the player's controls, episodes, play history, the hub.</summary>
     [Collection("app")]
     public class PlaybackTests
     {
