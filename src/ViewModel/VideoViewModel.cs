@@ -1570,8 +1570,8 @@ namespace TalmeTra.ViewModel
         public void GetHotWords(object sender, DoWorkEventArgs e)
         {
             HttpArgs httpArgs = new HttpArgs();
-            httpArgs["plat"] = "11";
-            httpArgs["sver"] = "1.0";
+            httpArgs["plat"] = Constant.PLATFORM;
+            httpArgs["sver"] = Constant.VERSION;
             httpArgs["n"] = "10";
             httpArgs["poid"] = "1";
 
@@ -1989,17 +1989,17 @@ namespace TalmeTra.ViewModel
         // 判断当前的episode 是否在保存的收藏的列表里
         public bool CurrentItemNotSavedToFavorite()
         {
-            bool flag = true;
+            bool notSaved = true;
             
                 for (int i = 0; i < VideoDatabaseService.Instance().DataBase.Table<Episode>(Constant.TABELNAME_FAVORITE).Count; i++)
                 {
                     if (VideoDatabaseService.Instance().DataBase.Table<Episode>(Constant.TABELNAME_FAVORITE)[i].subjectId == _currentEpisode.subjectId)
                     {
-                        flag = false;
+                        notSaved = false;
                         break;
                     }
                 }
-            return flag;
+            return notSaved;
         }
 
         // 保存当前到Episode到收藏列表
@@ -2226,13 +2226,13 @@ namespace TalmeTra.ViewModel
         //达到缓存的上限个数
         public bool ExceedDownloadLimitCount()
         {
-            bool flag = false;
+            bool exceeded = false;
             int downloadingCount = DownloadingOfflineVideos.Count();
             if ( downloadingCount >= Constant.LIMIT_DOWNLOAD_COUNT)
             {
-                flag = true;
+                exceeded = true;
             }
-            return flag;
+            return exceeded;
         }
 
         //保存至下载队列
@@ -3070,7 +3070,7 @@ namespace TalmeTra.ViewModel
 
         #endregion
  
-        #region Personal Center T18
+        #region Personal Center
         private ObservableCollection<Episode> _episodeRankList;
         public ObservableCollection<Episode> EpisodeRankList
         {
@@ -3131,8 +3131,8 @@ namespace TalmeTra.ViewModel
 
             isGettingRanklist = true;
 
-            BackgroundWorker gettingTopicsWorker = new BackgroundWorker();
-            gettingTopicsWorker.DoWork += delegate(object sender, DoWorkEventArgs e)
+            BackgroundWorker gettingRankListWorker = new BackgroundWorker();
+            gettingRankListWorker.DoWork += delegate(object sender, DoWorkEventArgs e)
             {
                 HttpArgs httpArgs = new HttpArgs();
                 httpArgs["c"] = "{c}";
@@ -3221,12 +3221,12 @@ namespace TalmeTra.ViewModel
                     }, "");
             };
 
-            gettingTopicsWorker.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs e)
+            gettingRankListWorker.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs e)
             {
 
             };
 
-            gettingTopicsWorker.RunWorkerAsync();
+            gettingRankListWorker.RunWorkerAsync();
         }
         #endregion
 
@@ -3474,7 +3474,7 @@ namespace TalmeTra.ViewModel
 
         #endregion
 
-        #region Reveiw t13
+        #region Reveiw
 
         private Reply _reply;
         public Reply Reply
@@ -3686,7 +3686,7 @@ namespace TalmeTra.ViewModel
 
         #endregion
 
-        #region Settings t17
+        #region Settings
         public bool JumpOverPosition
         {
             get { return AppSetting.JumpOverPosition(); }
@@ -3756,7 +3756,7 @@ namespace TalmeTra.ViewModel
         }
         #endregion
 
-        #region WanderfulReview t24
+        #region WanderfulReview
         private WanderfulReply _wanderfulReply;
         public WanderfulReply WanderfulReply
         {
@@ -3875,7 +3875,7 @@ namespace TalmeTra.ViewModel
         }
         #endregion 
 
-        #region TV play T25
+        #region TV play
         private Episodes _relatedRecommend;
         public Episodes RelatedRecommend
         {
