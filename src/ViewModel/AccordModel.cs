@@ -203,20 +203,20 @@ namespace TalmeTra.ViewModel
         {
             bool isWiFiEnabled = DeviceNetworkInformation.IsWiFiEnabled;
             
-            HttpArgs cartoonArgs = new HttpArgs();
-            cartoonArgs[ "poid" ] = "1";
-            cartoonArgs[ "plat" ] = Constant.PLATFORM;
-            cartoonArgs[ "osver"] = AppSetting.AppVersion;
-            cartoonArgs[ "opartner" ] = AppSetting.Partner;
-            cartoonArgs[ "sver" ] = Constant.VERSION;
-            cartoonArgs[ "partner" ] = Constant.PARTNER;
+            HttpArgs args = new HttpArgs();
+            args[ "poid" ] = "1";
+            args[ "plat" ] = Constant.PLATFORM;
+            args[ "osver"] = AppSetting.AppVersion;
+            args[ "opartner" ] = AppSetting.Partner;
+            args[ "sver" ] = Constant.VERSION;
+            args[ "partner" ] = Constant.PARTNER;
 
             // Fire-and-forget: both handlers discard the result, so a failed version upload is
             // never retried.
             VideoHttpService.Instance().DownloadStringAsync
             (
                 Constant.URL_SENDUPDATEARGS,
-                cartoonArgs,
+                args,
             delegate( string result )
             {
                 return;

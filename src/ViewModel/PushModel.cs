@@ -155,57 +155,57 @@ namespace TalmeTra.ViewModel
                                                                                                 // the store page, and ptype 5 with aid opens a
                                                                                                 // detail page. Any other combination does nothing on
                                                                                                 // tap.
-                                                                                                HttpArgs args2 = HttpArgs.ToArg(pushParam);
-                                                                                                if (args2.ContainsKey("ptype"))
+                                                                                                HttpArgs args = HttpArgs.ToArg(pushParam);
+                                                                                                if (args.ContainsKey("ptype"))
                                                                                                 {
-                                                                                                    if (args2["ptype"] == "1")
+                                                                                                    if (args["ptype"] == "1")
                                                                                                     {
                                                 //打应用市场客户端
                                                                                                         CommonUtility.OpenMarketplaceDetailTask();
 
                                                                                                         string sPushId = string.Empty;
-                                                                                                        if (args2.ContainsKey("pushid"))
+                                                                                                        if (args.ContainsKey("pushid"))
                                                                                                         {
-                                                                                                            sPushId = args2["pushid"];
+                                                                                                            sPushId = args["pushid"];
                                                                                                         }
                                                                                                         // Tap feedback carries the push id, which is empty
                                                                                                         // when Param has none.
-                                                                                                        PushModel.Instance().SendFeedbackToDMService(args2["ptype"], sPushId, "3");
+                                                                                                        PushModel.Instance().SendFeedbackToDMService(args["ptype"], sPushId, "3");
                                                                                                     }
-                                                                                                    else if (args2["ptype"] == "5" && args2.ContainsKey("aid"))
+                                                                                                    else if (args["ptype"] == "5" && args.ContainsKey("aid"))
                                                                                                     {
                                         //打剧集详情
-                                                                                                        string videoId = args2["aid"];
+                                                                                                        string subjectId = args["aid"];
 
                                                                                                         var pageFrame = Application.Current.RootVisual as PhoneApplicationFrame;
                                                                                                         // Without cid nothing is navigated, but feedback
                                                                                                         // below is still sent.
-                                                                                                        if (args2.ContainsKey("cid"))
+                                                                                                        if (args.ContainsKey("cid"))
                                                                                                         {
-                                                                                                            var cId = args2["cid"];
+                                                                                                            var cId = args["cid"];
                                                                                                             // News pushes open NewsDetailPage with vid, and
                                                                                                             // without vid there is no navigation. Other
                                                                                                             // categories open DetailPage with aid.
                                                                                                             if (cId == Constant.CATEGORY_ID_NEWS_FORPUSH)
                                                                                                             {
-                                                                                                                if (args2.ContainsKey("vid"))
+                                                                                                                if (args.ContainsKey("vid"))
                                                                                                                 {
-                                                                                                                    var vId = args2["vid"];
+                                                                                                                    var vId = args["vid"];
                                                                                                                     pageFrame.Navigate(new Uri(string.Format("/Views/NewsDetailPage.xaml?subjectId={0}", vId), UriKind.Relative));
                                                                                                                 }
                                                                                                             }
                                                                                                             else
                                                                                                             {
-                                                                                                                pageFrame.Navigate(new Uri(string.Format("/Views/DetailPage.xaml?subjectId={0}", videoId), UriKind.Relative));
+                                                                                                                pageFrame.Navigate(new Uri(string.Format("/Views/DetailPage.xaml?subjectId={0}", subjectId), UriKind.Relative));
                                                                                                             }
                                                                                                         }
 
                                                                                                         string sPushId = string.Empty;
-                                                                                                        if (args2.ContainsKey("pushid"))
+                                                                                                        if (args.ContainsKey("pushid"))
                                                                                                         {
-                                                                                                            sPushId = args2["pushid"];
+                                                                                                            sPushId = args["pushid"];
                                                                                                         }
-                                                                                                        PushModel.Instance().SendFeedbackToDMService(args2["ptype"], sPushId, "3");
+                                                                                                        PushModel.Instance().SendFeedbackToDMService(args["ptype"], sPushId, "3");
                                                                                                     }
                                                                                                 }
                                                                                             });

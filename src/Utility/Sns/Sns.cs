@@ -161,9 +161,8 @@ namespace TalmeTra.Utility.Sns
                         {
                             if (asyncCallback != null)
                             {
-                                var response = _response;
                                 // A token error clears both stored Sina tokens.
-                                if (response.errCode == SdkErrCode.TOKEN_ERR)
+                                if (_response.errCode == SdkErrCode.TOKEN_ERR)
                                 {
                                     AppSetting.SinaAccessToken = string.Empty;
                                     AppSetting.SinaRefleshToken = string.Empty;
