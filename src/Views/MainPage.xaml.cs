@@ -473,19 +473,19 @@ namespace TalmeTra.Views
                 storyboard = new Storyboard();
 
                 // Get the ItemsControl that displays the headers.
-                ItemsControl itemsControl2 = e.ItemsControl;
+                ItemsControl itemsControl = e.ItemsControl;
 
                 // Enumerate all of the items in that ItemsControl.
-                foreach (object item in itemsControl2.Items)
+                foreach (object item in itemsControl.Items)
                 {
                     // Get the container for that item.
-                    UIElement container = itemsControl2.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
+                    UIElement container = itemsControl.ItemContainerGenerator.ContainerFromItem(item) as UIElement;
 
                     if (container != null)
                     {
-                        Border headerBorder2 = VisualTreeHelper.GetChild(container, 0) as Border;
+                        Border headerBorder = VisualTreeHelper.GetChild(container, 0) as Border;
 
-                        if (headerBorder2 != null)
+                        if (headerBorder != null)
                         {
                             // Create a new rotation animation with the appropriate parameters
                             DoubleAnimationUsingKeyFrames animation = new DoubleAnimationUsingKeyFrames();
@@ -496,7 +496,7 @@ namespace TalmeTra.Views
                             animation.KeyFrames.Add(startFrame);
                             animation.KeyFrames.Add(endFrame);
                             Storyboard.SetTargetProperty(animation, new PropertyPath(PlaneProjection.RotationXProperty));
-                            Storyboard.SetTarget(animation, headerBorder2.Projection);
+                            Storyboard.SetTarget(animation, headerBorder.Projection);
 
                             // Add the animation to the Storyboard
                             storyboard.Children.Add(animation);
@@ -541,7 +541,7 @@ namespace TalmeTra.Views
             // reports "success", so a failed call leaves the button as it was.
             if ((String)grid.Tag == "fold")
             {
-                VideoViewModel.Instance().UnfoldRemainTopic((Topic<Episode>)topic, (result) =>
+                VideoViewModel.Instance().UnfoldRemainTopic(topic, (result) =>
                 {
                     if (result == "success")
                     {
@@ -563,7 +563,7 @@ namespace TalmeTra.Views
             }
             else if ((String)grid.Tag == "unfold")
             {
-                VideoViewModel.Instance().FoldRemainTopic((Topic<Episode>)topic, (result) =>
+                VideoViewModel.Instance().FoldRemainTopic(topic, (result) =>
                 {
                     if (result == "success")
                     {

@@ -219,7 +219,7 @@ namespace TalmeTra.Views
                 FrameworkElement scrollViewerLayoutElement = null;
                 try
                 {
-                    scrollViewerLayoutElement = VisualTreeHelper.GetChild((DependencyObject)sv, 0) as FrameworkElement;
+                    scrollViewerLayoutElement = VisualTreeHelper.GetChild(sv, 0) as FrameworkElement;
                 }
                 // Sometimes silverlight throws a catchable Access Violation Exception in the above call to
                 // GetChild, don't crash but continue without hooking the events
