@@ -725,9 +725,9 @@ namespace TalmeTra.Views
             image = image.Substring(lastSegement + 1);
             fullFileName += image;
             VideoHttpService.Instance().DownloadImageAsync(episode.verBigPic,
-                delegate(BitmapImage image2) //success
+                delegate(BitmapImage bitmap) //success
                 {
-                    CommonUtility.CacheImage(image2, fullFileName);
+                    CommonUtility.CacheImage(bitmap, fullFileName);
 
                     StandardTileData newTile = new StandardTileData
                     {

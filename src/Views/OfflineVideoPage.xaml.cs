@@ -303,16 +303,16 @@ namespace TalmeTra.Views
 
             if (offlineVideo.DownloadState == VideoDownloadState.VideoDownloadWaiting)
             {
-                MenuItem altName = new MenuItem();
-                altName.Header = "优先缓存";
-                altName.Click += new RoutedEventHandler(OnClinkFisrtDownloading);
-                selectContextMenu.Items.Add(altName);
+                MenuItem firstDownloadingItem = new MenuItem();
+                firstDownloadingItem.Header = "优先缓存";
+                firstDownloadingItem.Click += new RoutedEventHandler(OnClinkFisrtDownloading);
+                selectContextMenu.Items.Add(firstDownloadingItem);
             }
 
-            MenuItem deleteName = new MenuItem();
-            deleteName.Header = "删除";
-            deleteName.Click += new RoutedEventHandler(OnClinkDeleteItem);
-            selectContextMenu.Items.Add(deleteName);
+            MenuItem deleteItem = new MenuItem();
+            deleteItem.Header = "删除";
+            deleteItem.Click += new RoutedEventHandler(OnClinkDeleteItem);
+            selectContextMenu.Items.Add(deleteItem);
 
             ContextMenuService.SetContextMenu(gridIemInfo, selectContextMenu);
             // Attached during the hold, the menu is opened here.

@@ -25,8 +25,8 @@ namespace TalmeTra.Views
         /// </summary>
         private void GridItemButton_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            var gird = sender as Button;
-            OriginalItem originalItem = gird.DataContext as OriginalItem;
+            var button = sender as Button;
+            OriginalItem originalItem = button.DataContext as OriginalItem;
 
             // The detail URI carries no id, so the selection reaches the next page only through
             // the shared CurrentEpisode.

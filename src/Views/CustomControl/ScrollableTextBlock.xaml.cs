@@ -172,7 +172,7 @@ namespace TalmeTra.Views.CustomControl
         /// </summary>
         private int MeasureString(string text, int desWidth)
         {
-            int index = 0;
+            int width = 0;
             int count = 0;
             StringBuilder sb = new StringBuilder();
             Size size = MeasureString(text);
@@ -181,8 +181,8 @@ namespace TalmeTra.Views.CustomControl
                 for (int i = 0; i < text.Length; i++)
                 {
                     sb.Append(text[i]);
-                    index = (int)MeasureString(sb.ToString()).Width;
-                    if (index > desWidth)
+                    width = (int)MeasureString(sb.ToString()).Width;
+                    if (width > desWidth)
                     {
                         sb.Remove(sb.Length - 1, 1);
                         break;
